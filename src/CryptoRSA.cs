@@ -3,6 +3,7 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Runtime.InteropServices;
+using Evrinex.SigPlusExtLite.Support;
 
 namespace Evrinex.SigPlusExtLite
 {

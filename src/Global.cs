@@ -7,9 +7,9 @@ using System.Security.Cryptography;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
-namespace Evrinex.SigPlusExtLite
+namespace Evrinex.SigPlusExtLite.Support
 {
-    internal static class Global
+    public partial class Global
     {
         #region Fields
 

@@ -15,7 +15,7 @@ using System.Security.AccessControl;
 using AxSIGPLUSLib;
 using Svg;
 using System.Drawing.Imaging;
-using Evrinex.TabletCapture.EvrinexTabletCapture;
+using Evrinex.SigPlusExtLite.Common;
 
 namespace Evrinex.SigPlusExtLite.JSON
 {

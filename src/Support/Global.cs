@@ -11,7 +11,7 @@ using System.Text;
 
 namespace Evrinex.SigPlusExtLite.Support
 {
-    public class Global
+    public partial class Global
     {
         private static readonly ILog logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         private static readonly object _object = new object();
@@ -163,7 +163,7 @@ namespace Evrinex.SigPlusExtLite.Support
             {
                 // Opens the local machine's registry hive in the process's own view, so a 32-bit
                 // process sees the WOW64 CLSID registration.
-                Microsoft.Win32.RegistryKey hklmWow64 = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, String.Empty);
+                Microsoft.Win32.RegistryKey hklmWow64 = Microsoft.Win32.Registry.LocalMachine;
                 if (hklmWow64 != null)
                 {
                     Microsoft.Win32.RegistryKey key = hklmWow64.OpenSubKey(@"SOFTWARE\Classes\CLSID\{69A40DA3-4D42-11D0-86B0-0000C025864A}\InprocServer32", false);

@@ -29,9 +29,8 @@ namespace Evrinex.SigPlusExtLite.Support
         public static bool IsEvrinexDriversInstalled()
         {
             bool flag = false;
-            // Opening with an empty machine name gives the local machine's registry; a missing key
-            // leaves the result false.
-            RegistryKey registryKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "").OpenSubKey(sigPlus32RegistryKeyPath, false);
+            // Reads the local machine's registry; a missing key leaves the result false.
+            RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(sigPlus32RegistryKeyPath, false);
             if (registryKey != null)
             {
                 // The key's default value holds the driver DLL path; the key alone is not enough,
