@@ -29,6 +29,8 @@ namespace Evrinex.SigPlusExtLite
             this.FormBorderStyle = FormBorderStyle.None;
             this.ShowInTaskbar = false;
             this.StartPosition = FormStartPosition.Manual;
+            this.Location = new Point(-32000, -32000);
+            this.Size = new Size(1, 1);
             this.Name = "SigCaptureEvent";
             this.Text = "Evrinex SigPlusExtLite";
         }
