@@ -424,6 +424,8 @@ namespace Evrinex.SigPlusExtLite
                         // with the logo shown the image fits above the logo row.
                         Size size = new Size(this.Width - 8, picBoxLogo.Height);//Some times image scales out side, so added some pixels
                         Bitmap resizedImage = new Bitmap(image, size);
+                        // Under Mono a new bitmap has no resolution (0) to divide by below: give it Windows' 96.
+                        resizedImage.SetResolution(96, 96);
 
                         // Converts pixels from the bitmap's DPI to the screen DPI. For example,
                         // 1000 pixels at 96 DPI on a 120 DPI screen gives 1000 × 120 / 96 = 1250.
@@ -1177,6 +1179,8 @@ namespace Evrinex.SigPlusExtLite
                         WindowState = FormWindowState.Normal;
                         StartPosition = FormStartPosition.Manual;
                         WindowState = FormWindowState.Maximized;
+                        // Without a window manager (Xvfb) Maximized keeps the designer size: give the bounds too.
+                        Bounds = screen[monitorCount].WorkingArea;
                         FormBorderStyle = FormBorderStyle.None;
 
                         //Used to set the display type based on screen direction i.e portrait or landscape
@@ -1223,7 +1227,7 @@ namespace Evrinex.SigPlusExtLite
         /// <summary>
         /// Combines the given parts with the base folder and makes sure the result stays inside that folder.
         /// </summary>
-        private static string CombineWithinFolder(string basePath, params string[] parts)
+        internal static string CombineWithinFolder(string basePath, params string[] parts)
         {
             string combined = Path.Combine(basePath, Path.Combine(parts));
             // A separator is added to both paths so a sibling folder that shares a prefix is not
