@@ -30,6 +30,12 @@ namespace Evrinex.SigPlusExtLite.JSON
         /// CloseIdleScreen finds the window here.
         /// </summary>
         private static frmIdleScreen idleScreenForm;
+
+        /// <summary>
+        /// The idle screen's thread. Under Mono two threads must not build or tear down windows at
+        /// once, so a new idle screen waits for the last one's thread to end.
+        /// </summary>
+        private static Thread idleScreenThread;
         #endregion Private Members
 
         #region Public properties
@@ -63,7 +69,7 @@ namespace Evrinex.SigPlusExtLite.JSON
             CloseIdleScreen();
 
             ManualResetEvent created = new ManualResetEvent(false);
-            Thread idleScreenThread = new Thread(() =>
+            idleScreenThread = new Thread(() =>
             {
                 try
                 {
@@ -97,7 +103,7 @@ namespace Evrinex.SigPlusExtLite.JSON
         }
 
         /// <summary>
-        /// Asks the idle screen on show, if any, to close on its own thread.
+        /// Closes the idle screen on show, if any, on its own thread, and waits for that thread to end.
         /// </summary>
         public void CloseIdleScreen()
         {
@@ -108,6 +114,7 @@ namespace Evrinex.SigPlusExtLite.JSON
             if (form != null && form.IsHandleCreated)
             {
                 form.BeginInvoke(new MethodInvoker(form.Close));
+                idleScreenThread.Join(10000);
             }
         }
 

@@ -171,7 +171,8 @@ namespace Evrinex.SigPlusExtLite.Tests
 
                 // The signature loads back on the pad control, under the key it was made with.
                 host.Send("SetSigString", new { sigString = (string)reply["sigString"], encryptionMode = 1, encryptionKey = "secret", sigCompressionMode = 1 });
-                Assert.Equal(21, (int)host.Ask("GetTotalPoints")["totalPoints"]);
+                // 20 moves after the press; Mono may add a move at the press and at the release.
+                Assert.InRange((int)host.Ask("GetTotalPoints")["totalPoints"], 21, 23);
                 host.Send("SetSigString", new { sigString = (string)reply["sigString"], encryptionMode = 1, encryptionKey = "other", sigCompressionMode = 1 });
                 Assert.Equal(0, (int)host.Ask("GetTotalPoints")["totalPoints"]);
             }
@@ -409,15 +410,13 @@ namespace Evrinex.SigPlusExtLite.Tests
             using (MemoryStream png = new MemoryStream())
             {
                 icon.Save(png, System.Drawing.Imaging.ImageFormat.Png);
-                string saved = Path.Combine(host.Home, "config", "Evrinex Systems\\SigPlusExtLite", "Custom Signing Window");
-                Directory.CreateDirectory(saved);
-                File.WriteAllText(Path.Combine(saved, "CustomSigningWindow.json"), JObject.FromObject(new
+                Assert.Equal(1, (int)host.Ask("CustomSigningWindow", new
                 {
                     signingWindow = new { size = new { width = 700, height = 300 }, location = new { x = 100, y = 50 }, formBorderStyle = 1, windowTitle = "Sign here" },
                     signingArea = new { backColor = "#FFFFEE", dock = 5 },
                     signingWindowIconButtonsContainer = new { size = 60, padding = new { all = 0 }, dock = 2 },
                     signingWindowIconButtons = new { size = 48, margin = new { all = 0 }, iconOK = new { image = Convert.ToBase64String(png.ToArray()) } }
-                }).ToString());
+                })["status"]);
 
                 host.Send("SignatureCapture", new { customWindow = true });
                 string window = Window(title: "Sign here");
