@@ -75,8 +75,9 @@ namespace Evrinex.SigPlusExtLite
         }
 
         /// <summary>
-        /// Each showing either hides the window again (load only) or starts a signing session; both
-        /// run after the show has finished.
+        /// Each showing either hides the window again (load only), after the show has finished, or
+        /// starts a signing session at once, so the pad is open before the signer's first stroke
+        /// is read.
         /// </summary>
         protected override void OnVisibleChanged(EventArgs e)
         {
@@ -92,7 +93,7 @@ namespace Evrinex.SigPlusExtLite
             }
             else
             {
-                BeginInvoke(new MethodInvoker(StartSigning));
+                StartSigning();
             }
         }
 
@@ -200,7 +201,7 @@ namespace Evrinex.SigPlusExtLite
             logger.Debug("SigCapture :: StartSigning() :: " + error);
             EndSession();
             Sign.WriteOutPutMessage(error);
-            Close();
+            BeginInvoke(new MethodInvoker(Close));
         }
 
         /// <summary>
