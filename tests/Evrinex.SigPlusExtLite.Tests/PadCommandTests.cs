@@ -3,10 +3,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -35,6 +32,36 @@ namespace Evrinex.SigPlusExtLite.Tests
         {
             string text = "SIGPLUS-STANDIN" + string.Concat(Strokes.Select(s => "\n" + string.Join(" ", s.Select((p, i) => p[0] + "," + p[1] + ",128," + i * 10))));
             return "0000" + string.Concat(Encoding.UTF8.GetBytes(text).Select(b => b.ToString("X2")));
+        }
+
+        /// <summary>
+        /// A 60 by 40 red PNG.
+        /// </summary>
+        private static readonly byte[] Logo = Png();
+
+        private static byte[] Png()
+        {
+            using (Bitmap bitmap = new Bitmap(60, 40))
+            using (MemoryStream stream = new MemoryStream())
+            {
+                using (Graphics graphics = Graphics.FromImage(bitmap))
+                {
+                    graphics.Clear(Color.Red);
+                }
+                bitmap.Save(stream, ImageFormat.Png);
+                return stream.ToArray();
+            }
+        }
+
+        /// <summary>
+        /// Serves the logo at /logo.png and text at /notapicture.png, on 127.0.0.1.
+        /// </summary>
+        private static Server Pictures()
+        {
+            Server server = new Server();
+            server.Files["/logo.png"] = Logo;
+            server.Files["/notapicture.png"] = Encoding.ASCII.GetBytes("no picture");
+            return server;
         }
 
         private static int TotalPoints(Host host)
@@ -226,7 +253,7 @@ namespace Evrinex.SigPlusExtLite.Tests
         [Fact]
         public void LcdCommandsDrawOnThePad()
         {
-            using (Pictures pictures = new Pictures())
+            using (Server pictures = Pictures())
             using (Host host = new Host(settings: Host.Pad))
             {
                 host.Send("SetLCDPixelDepth", new { pixelDepth = 8 });
@@ -237,7 +264,7 @@ namespace Evrinex.SigPlusExtLite.Tests
                 JObject image = host.Ask("LCDWriteImage", new { url = pictures.Url + "logo.png", xPos = 5, yPos = 5 });
                 Assert.Equal(new[] { 47, 1 }, new[] { (int)image["responseType"], (int)image["status"] });
                 Assert.Null((string)image["errorMsg"]);
-                Assert.Equal(pictures.Logo, File.ReadAllBytes(Path.Combine(host.Home, "config", "Evrinex Systems\\SigPlusExtLite\\Images", "logo.png")));
+                Assert.Equal(Logo, File.ReadAllBytes(Path.Combine(host.Home, "config", "Evrinex Systems\\SigPlusExtLite\\Images", "logo.png")));
 
                 host.Send("LCDSetFont", new { height = 20, weight = 700, faceName = "DejaVu Sans" });
                 JObject text = host.Ask("LCDWriteString", new { xPos = 10, yPos = 100, text = "Grüße €" });
@@ -267,10 +294,10 @@ namespace Evrinex.SigPlusExtLite.Tests
         [InlineData("http://127.0.0.1:{1}/logo.png", null)]
         public void LcdWriteImageReportsWhyAPictureIsNotWritten(string url, string reason)
         {
-            using (Pictures pictures = new Pictures())
+            using (Server pictures = Pictures())
             using (Host host = new Host(settings: Host.Pad))
             {
-                JObject reply = host.Ask("LCDWriteImage", new { url = string.Format(url, pictures.Url, FreePort()) });
+                JObject reply = host.Ask("LCDWriteImage", new { url = string.Format(url, pictures.Url, Server.FreePort()) });
                 Assert.Equal(new[] { 47, -1 }, new[] { (int)reply["responseType"], (int)reply["status"] });
                 Assert.False(string.IsNullOrEmpty((string)reply["errorMsg"]));
                 if (reason != null)
@@ -283,7 +310,7 @@ namespace Evrinex.SigPlusExtLite.Tests
         [Fact]
         public void WithNoDeviceTheLcdCommandsAreRefusedWithoutAReply()
         {
-            using (Pictures pictures = new Pictures())
+            using (Server pictures = Pictures())
             using (Host host = new Host())
             {
                 host.Send("LCDSetWindow", new { xPos = 0, yPos = 0, width = 320, height = 240 });
@@ -292,7 +319,7 @@ namespace Evrinex.SigPlusExtLite.Tests
                 host.Send("SetTabletState", new { tabletState = 1 });
                 JObject next = host.Ask("GetTabletState");
                 Assert.Equal(new[] { 8, 0 }, new[] { (int)next["responseType"], (int)next["tabletState"] });
-                Assert.Equal(0, pictures.Requests);
+                Assert.Empty(pictures.Requests);
             }
         }
 
@@ -311,66 +338,6 @@ namespace Evrinex.SigPlusExtLite.Tests
                 Assert.Equal(0, (int)host.Ask("KeyPadQueryHotSpot", new { keyCode = 4 })["queryHotSpot"]);
                 host.Send("KeyPadClearHotSpotList");
                 Assert.Equal(0, (int)host.Ask("KeyPadQueryHotSpot", new { keyCode = 3 })["queryHotSpot"]);
-            }
-        }
-
-        private static int FreePort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        /// <summary>
-        /// Serves a PNG at /logo.png and text at any other path, on 127.0.0.1.
-        /// </summary>
-        private sealed class Pictures : IDisposable
-        {
-            private readonly HttpListener listener = new HttpListener();
-            public readonly string Url = "http://127.0.0.1:" + FreePort() + "/";
-            public readonly byte[] Logo;
-            public int Requests;
-
-            public Pictures()
-            {
-                using (Bitmap bitmap = new Bitmap(60, 40))
-                using (MemoryStream stream = new MemoryStream())
-                {
-                    using (Graphics graphics = Graphics.FromImage(bitmap))
-                    {
-                        graphics.Clear(Color.Red);
-                    }
-                    bitmap.Save(stream, ImageFormat.Png);
-                    Logo = stream.ToArray();
-                }
-                listener.Prefixes.Add(Url);
-                listener.Start();
-                new Thread(Serve) { IsBackground = true }.Start();
-            }
-
-            private void Serve()
-            {
-                try
-                {
-                    while (true)
-                    {
-                        HttpListenerContext context = listener.GetContext();
-                        Interlocked.Increment(ref Requests);
-                        byte[] body = context.Request.Url.AbsolutePath == "/logo.png" ? Logo : Encoding.ASCII.GetBytes("no picture");
-                        context.Response.OutputStream.Write(body, 0, body.Length);
-                        context.Response.Close();
-                    }
-                }
-                catch (Exception)
-                {
-                }
-            }
-
-            public void Dispose()
-            {
-                listener.Close();
             }
         }
     }
