@@ -61,7 +61,7 @@ def main(args):
     threading.Thread(target=read_replies, args=(host.stdout,), daemon=True).start()
     time.sleep(wait)
     for command in args:
-        data = json.dumps(json.loads(command)).encode("utf-8")
+        data = json.dumps(json.loads(command), ensure_ascii=False).encode("utf-8")
         try:
             host.stdin.write(struct.pack("<i", len(data)) + data)
             host.stdin.flush()

@@ -76,19 +76,21 @@ namespace Evrinex.SigPlusExtLite
 		/// </summary>
 		public bool ImportRemoteCertificate(X509Certificate Cert)
 		{
+			IntPtr pcbRSAPublicKeyBlob = IntPtr.Zero;
+			IntPtr pbRSAPublicKey = IntPtr.Zero;
 			try
 			{
 
 				uint cbASN = 0;
 				byte[] tempCert;
 				tempCert = Cert.GetPublicKey();
-				IntPtr pcbRSAPublicKeyBlob = Marshal.AllocHGlobal(tempCert.Length);
+				pcbRSAPublicKeyBlob = Marshal.AllocHGlobal(tempCert.Length);
 				Marshal.Copy(tempCert, 0, pcbRSAPublicKeyBlob, tempCert.Length);
 				// The first call passes a null output buffer, so it only writes the needed size
 				// into cbASN for the second call.
 				if (Global.CryptDecodeObjectEx(ENCODING_TYPE, RSA_CSP_PUBLICKEYBLOB, pcbRSAPublicKeyBlob, (uint)tempCert.Length, 0, System.IntPtr.Zero, System.IntPtr.Zero, ref cbASN))
 				{
-					IntPtr pbRSAPublicKey = Marshal.AllocHGlobal((int)cbASN);
+					pbRSAPublicKey = Marshal.AllocHGlobal((int)cbASN);
 					if (Global.CryptDecodeObjectEx(ENCODING_TYPE, RSA_CSP_PUBLICKEYBLOB, pcbRSAPublicKeyBlob, (uint)tempCert.Length, 0, new IntPtr(), pbRSAPublicKey, ref cbASN))
 					{
 						byte[] cert1 = new byte[(int)cbASN];
@@ -110,6 +112,7 @@ namespace Evrinex.SigPlusExtLite
 						// exponent.
 						Array.Reverse(cbPK2);
 						RSAParameters dp = new RSAParameters { Modulus = cbPK2, Exponent = cbPK1 };
+						RSA_Remote?.Dispose();
 						RSA_Remote = new RSACryptoServiceProvider();
 						RSA_Remote.ImportParameters(dp);
 						bRSA_Remote = true;
@@ -117,13 +120,7 @@ namespace Evrinex.SigPlusExtLite
 
 					}
 
-
-					Marshal.FreeHGlobal(pbRSAPublicKey);
-
 				}
-
-				Marshal.FreeHGlobal(pcbRSAPublicKeyBlob);
-
 
 			}
 			catch(CryptographicException ex)
@@ -135,6 +132,12 @@ namespace Evrinex.SigPlusExtLite
 			{
 				bRSA_Remote=false;
 				_errorMessage = ex.Message;
+			}
+			finally
+			{
+				// Both buffers are freed on every path; freeing IntPtr.Zero does nothing.
+				Marshal.FreeHGlobal(pbRSAPublicKey);
+				Marshal.FreeHGlobal(pcbRSAPublicKeyBlob);
 			}
 			return bRSA_Remote;
 

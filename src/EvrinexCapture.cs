@@ -402,13 +402,11 @@ namespace Evrinex.SigPlusExtLite
             try
             {
                 string registryPath = @"SOFTWARE\\Classes\\CLSID\\{69A40DA3-4D42-11D0-86B0-0000C025864A}";
-                RegistryKey subKey = Registry.LocalMachine.OpenSubKey(registryPath, false);
-
+                using (RegistryKey subKey = Registry.LocalMachine.OpenSubKey(registryPath, false))
                 if (subKey != null)
                 {
                     string inprocServer32SubKey = @"SOFTWARE\\Classes\\CLSID\\{69A40DA3-4D42-11D0-86B0-0000C025864A}\InprocServer32";
-                    RegistryKey inprocServer32 = Registry.LocalMachine.OpenSubKey(inprocServer32SubKey, false);
-
+                    using (RegistryKey inprocServer32 = Registry.LocalMachine.OpenSubKey(inprocServer32SubKey, false))
                     if (inprocServer32 != null)
                     {
                         object val = inprocServer32.GetValue(null);

@@ -275,7 +275,8 @@ namespace Evrinex.SigPlusExtLite
             // Zero means S_OK; any other result returns null.
             if (SHGetFolderPathW(System.IntPtr.Zero, PenDisplay.CSIDL_PROFILE, System.IntPtr.Zero, 0, builder) == 0)
             {
-                sRetVal = builder + ":\\Windows";
+                // The profile folder's drive letter, e.g. C from C:\Users\name, gives C:\Windows.
+                sRetVal = builder.ToString(0, 1) + ":\\Windows";
             }
             else
             {

@@ -150,6 +150,7 @@ namespace Evrinex.SigPlusExtLite
                                             JSON.DeviceStatus deviceStatusRequest = JsonConvert.DeserializeObject<DeviceStatus>(text);
                                             deviceStatusRequest.Capture = capture;
                                             JSON.DeviceStatusResponse deviceStatusResponse = deviceStatusRequest.GetDeviceStatus();
+                                            deviceStatus = deviceStatusResponse.deviceStatus;
 
                                             if (deviceStatusRequest.deviceStatus == "")
                                             {
@@ -792,7 +793,14 @@ namespace Evrinex.SigPlusExtLite
                                             logger.Debug("GetDeviceStatus command: " + e.Message);
                                         }
 
+                                        // A request that could not be read gets no reply, as in the pen display branch.
+                                        if (deviceStatusRequest == null)
+                                        {
+                                            break;
+                                        }
+
                                         JSON.DeviceStatusResponse deviceStatusResponse = deviceStatusRequest.GetDeviceStatus();
+                                        deviceStatus = deviceStatusResponse.deviceStatus;
 
                                         if (deviceStatusResponse.deviceStatus == 2)
                                         {
@@ -819,6 +827,7 @@ namespace Evrinex.SigPlusExtLite
                                                                 deviceStatusRequest.SigPlusExtLiteProcessRunning("Evrinex SigPlusExtLite failed to start, another instance already running.");
                                                                 break;
                                                             }
+                                                            counter++;
                                                         }
                                                     }
                                                 }
@@ -1532,7 +1541,7 @@ namespace Evrinex.SigPlusExtLite
                                         try
                                         {
                                             LCDCompression compression = JsonConvert.DeserializeObject<LCDCompression>(text);
-                                            if ((compression.lcdCompFast > 1 && compression.lcdCompFast <= 127) && (compression.lcdCompSlow > 1 && compression.lcdCompSlow <= 127))
+                                            if ((compression.lcdCompFast >= 1 && compression.lcdCompFast <= 127) && (compression.lcdCompSlow >= 1 && compression.lcdCompSlow <= 127))
                                             {
                                                 sigCaptureEvent.axSigPlusObj.SetLCDCompressionParameters(compression.lcdCompMode, compression.lcdZCompMode, compression.lcdCompFast, compression.lcdCompSlow);
                                             }
@@ -1592,7 +1601,7 @@ namespace Evrinex.SigPlusExtLite
                                         }
                                         break;
                                     case "GetImageWidth":
-                                        LCDTablet lcdWidth = null;
+                                        LCDTablet lcdWidth = new LCDTablet();
                                         try
                                         {
                                             lcdWidth = JsonConvert.DeserializeObject<LCDTablet>(text);
@@ -1630,7 +1639,7 @@ namespace Evrinex.SigPlusExtLite
                                         }
                                         break;
                                     case "GetImageHeight":
-                                        LCDTablet lcdHeight1 = null;
+                                        LCDTablet lcdHeight1 = new LCDTablet();
                                         try
                                         {
                                             lcdHeight1 = JsonConvert.DeserializeObject<LCDTablet>(text);
@@ -1791,7 +1800,7 @@ namespace Evrinex.SigPlusExtLite
                                         }
                                         break;
                                     case "GetLCDCaptureMode":
-                                        LCDTablet lcdCaptureMode = null;
+                                        LCDTablet lcdCaptureMode = new LCDTablet();
                                         try
                                         {
                                             lcdCaptureMode = JsonConvert.DeserializeObject<LCDTablet>(text);
@@ -2551,7 +2560,7 @@ namespace Evrinex.SigPlusExtLite
                 sigCapture.GemViewDisplayName = gemViewTabletDisplay.GemViewDisplayName;
                 sigCapture.GemViewMonitorNumber = gemViewMonitorNumber;
 
-                if (!sign.customWindow)
+                if (!sign.customWindow && gemViewMonitorNumber >= 0)
                 {
                     //center to the screen
                     int screenLeft = Screen.AllScreens[gemViewMonitorNumber].WorkingArea.X;

@@ -309,7 +309,11 @@ namespace Evrinex.SigPlusExtLite
                             // picture is set.
                             using (FileStream fstream = File.OpenRead(Path.Combine(scaledImageFolderPath, files[0].Name)))
                             {
-                                picBoxLogo.Image = Image.FromStream(fstream);
+                                // GDI+ reads the stream for as long as the image lives, so the
+                                // picture gets a copy that stays open.
+                                MemoryStream imageStream = new MemoryStream();
+                                fstream.CopyTo(imageStream);
+                                picBoxLogo.Image = Image.FromStream(imageStream);
                                 fstream.Close();
                             }
 
@@ -387,7 +391,11 @@ namespace Evrinex.SigPlusExtLite
 
                 using (FileStream fstream = File.OpenRead(Path.Combine(scaledImageFolderPath, files[0].Name)))
                 {
-                    picBoxLogo.Image = Image.FromStream(fstream);
+                    // GDI+ reads the stream for as long as the image lives, so the picture gets a
+                    // copy that stays open.
+                    MemoryStream imageStream = new MemoryStream();
+                    fstream.CopyTo(imageStream);
+                    picBoxLogo.Image = Image.FromStream(imageStream);
                     fstream.Close();
                 }
 
@@ -433,7 +441,10 @@ namespace Evrinex.SigPlusExtLite
                         // out 0.
                         SizeF dimensions = new SizeF(resizedImage.Width * (screenDpiX / resizedImage.HorizontalResolution), resizedImage.Height * (screenDpiY / resizedImage.VerticalResolution));
 
-                        imageHelper.ScaleImage(resizedImage, Convert.ToInt32(dimensions.Width), Convert.ToInt32(dimensions.Height)).Save(Path.Combine(scaledImageFolderPath, imageFileName));
+                        Image scaledImage = imageHelper.ScaleImage(resizedImage, Convert.ToInt32(dimensions.Width), Convert.ToInt32(dimensions.Height));
+                        scaledImage.Save(Path.Combine(scaledImageFolderPath, imageFileName));
+                        scaledImage.Dispose();
+                        resizedImage.Dispose();
 
                         // This is used for compare scaled images date with downloaded images date
                         imageFileDate = File.GetLastWriteTime(Path.Combine(imageFolderPath, imageFileName));
@@ -486,16 +497,20 @@ namespace Evrinex.SigPlusExtLite
             {
                 logger.Debug("Exception: " + ex.Message);
                 // A rejected DomainName or any other failure falls back to the default originals
-                // for the current orientation.
-                imageFolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), SDKNAME, IMAGES, DEFAULT);
+                // and their scaled copies for the current orientation, as DisplayDefaultImage lays
+                // them out.
+                imageFolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), SDKNAME, IMAGES, DEFAULT, GEMVIEW);
+                scaledImageFolderPath = imageFolderPath;
 
                 if (this.Width > this.Height)
                 {
                     imageFolderPath = Path.Combine(imageFolderPath, LANDSCAPE, ORG);
+                    scaledImageFolderPath = Path.Combine(scaledImageFolderPath, LANDSCAPE, SCALED_IMAGES, GV + inch);
                 }
                 else
                 {
                     imageFolderPath = Path.Combine(imageFolderPath, PORTRAIT, ORG);
+                    scaledImageFolderPath = Path.Combine(scaledImageFolderPath, PORTRAIT, SCALED_IMAGES, GV + inch);
                 }
             }
         }
@@ -547,7 +562,13 @@ namespace Evrinex.SigPlusExtLite
 
                 using (FileStream fstream = File.OpenRead(imagePath))
                 {
-                    picBoxLogo.Image = Image.FromStream(fstream);
+                    // GDI+ reads the stream for as long as the image lives, so the picture gets a
+                    // copy that stays open; the picture it replaces is released.
+                    MemoryStream imageStream = new MemoryStream();
+                    fstream.CopyTo(imageStream);
+                    Image previousImage = picBoxLogo.Image;
+                    picBoxLogo.Image = Image.FromStream(imageStream);
+                    previousImage?.Dispose();
                     fstream.Close();
                 }
             }
@@ -681,7 +702,7 @@ namespace Evrinex.SigPlusExtLite
                     // configured link.
                     if (files.Count() == 1)
                     {
-                        ShowImage(Path.Combine(imageFolderPath, files[0].Name));
+                        ShowImage(files[0].FullName);
                         picBoxLogo.BackColor = Color.Black;
                         picBoxLogo.Left = 0;
                         picBoxLogo.Top = 0;
@@ -1004,6 +1025,8 @@ namespace Evrinex.SigPlusExtLite
                     {
                         picBoxLogo.Left = 0;
                         picBoxLogo.Top = 0;
+                        // Released once the new picture is in place.
+                        Image previousImage = picBoxLogo.Image;
 
                         // The image is compared with the form size but clamped to the picture box
                         // size, which is shorter when the logo is shown. An image smaller in both
@@ -1032,6 +1055,8 @@ namespace Evrinex.SigPlusExtLite
                             // not larger.
                             picBoxLogo.Image = resizeImage(image, new Size(this.Width, picBoxLogo.Height));
                         }
+
+                        previousImage?.Dispose();
                     }
 
                     streamImage.Close();

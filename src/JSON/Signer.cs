@@ -78,13 +78,12 @@ namespace Evrinex.SigPlusExtLite.JSON
             signerResponse.responseType = 26;
             try
             {
-                // Out-of-range scale is refused before touching capture, and the early return
-                // still reaches finally, which sends the response a second time.
+                // Out-of-range scale is refused before touching capture; the early return still
+                // reaches finally, which sends the response.
                 if(this.maxUpScalePercent < 0 || maxUpScalePercent > 100)
                 {
                     signerResponse.status = -1;
                     signerResponse.errorMsg = "Invalid data. Max scale percent ranges from 0 to 100";
-                    Evrinex.SigPlusExtLite.Support.Support.writeOutputMessage(signerResponse);
                     return;
                 }
                 capture.SetImageDetails(format, width, height, transparency, scaling, maxUpScalePercent);

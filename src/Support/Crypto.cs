@@ -99,19 +99,21 @@ namespace Evrinex.SigPlusExtLite.Support
         public bool ImportRemoteCertificate(X509Certificate x509Certificate)
         {
             logger.Debug("Crypto :: ImportRemoteCertificate() :: In ImportRemoteCertificate()");
+            IntPtr nativePublicKey = IntPtr.Zero;
+            IntPtr pvStructInfo = IntPtr.Zero;
             try
             {
                 uint pcbStructInfo = 0;
 
                 byte[] publicKey = x509Certificate.GetPublicKey();
-                IntPtr nativePublicKey = Marshal.AllocHGlobal(publicKey.Length);
+                nativePublicKey = Marshal.AllocHGlobal(publicKey.Length);
                 Marshal.Copy(publicKey, 0, nativePublicKey, publicKey.Length);
 
                 // First call with a null output buffer only reports the required size in
                 // pcbStructInfo; the second call fills the buffer.
                 if (CryptDecodeObjectEx(encodingType, RSA_CSP_PUBLICKEYBLOB, nativePublicKey, (uint)publicKey.Length, 0, IntPtr.Zero, IntPtr.Zero, ref pcbStructInfo))
                 {
-                    IntPtr pvStructInfo = Marshal.AllocHGlobal((int)pcbStructInfo);
+                    pvStructInfo = Marshal.AllocHGlobal((int)pcbStructInfo);
                     if (CryptDecodeObjectEx(encodingType, RSA_CSP_PUBLICKEYBLOB, nativePublicKey, (uint)publicKey.Length, 0, IntPtr.Zero, pvStructInfo, ref pcbStructInfo))
                     {
                         byte[] structInfo = new byte[pcbStructInfo];
@@ -141,17 +143,12 @@ namespace Evrinex.SigPlusExtLite.Support
                             Exponent = exponent
                         };
 
+                        rsaCryptoServiceProvider?.Dispose();
                         rsaCryptoServiceProvider = new RSACryptoServiceProvider();
                         rsaCryptoServiceProvider.ImportParameters(rsaParms);
                         bRSARemote = true;
                     }
-
-                    Marshal.FreeHGlobal(pvStructInfo);
                 }
-
-                // Not reached if an exception is thrown earlier, so the native buffers are freed
-                // only on the normal path.
-                Marshal.FreeHGlobal(nativePublicKey);
             }
             catch (CryptographicException e)
             {
@@ -164,6 +161,12 @@ namespace Evrinex.SigPlusExtLite.Support
                 logger.Debug("Crypto :: ImportRemoteCertificate() :: Exception " + e.Message);
                 bRSARemote = false;
                 ErrorMessage = e.Message;
+            }
+            finally
+            {
+                // The native buffers are freed on every path; freeing IntPtr.Zero does nothing.
+                Marshal.FreeHGlobal(pvStructInfo);
+                Marshal.FreeHGlobal(nativePublicKey);
             }
 
             return bRSARemote;

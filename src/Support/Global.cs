@@ -95,8 +95,16 @@ namespace Evrinex.SigPlusExtLite.Support
                 int length = 0;
 
                 byte[] bytes = new byte[4];
-                // A short read is not retried here.
-                input.Read(bytes, 0, 4);
+                // A pipe may hand the prefix over in pieces, so reading goes on until all four
+                // bytes are in or input ends.
+                int read = 0;
+                while (read < 4)
+                {
+                    int count = input.Read(bytes, read, 4 - read);
+                    if (count <= 0)
+                        break;
+                    read += count;
+                }
 
                 length = BitConverter.ToInt32(bytes, 0);
                 if(length <= 0)
@@ -105,18 +113,22 @@ namespace Evrinex.SigPlusExtLite.Support
                     Process.GetCurrentProcess().Kill();
                 }
 
-                StringBuilder message = new StringBuilder();
+                MemoryStream message = new MemoryStream();
 
                 for (int i = 0; i < length; i++)
                 {
-                    // Each byte becomes one char, so multi-byte UTF-8 characters are not decoded
-                    // correctly; ReadByte returning -1 at end of stream appends U+FFFF.
-                    message.Append((char)input.ReadByte());
+                    // The bytes are collected and decoded as UTF-8 below; input ending early ends
+                    // the message there.
+                    int b = input.ReadByte();
+                    if (b < 0)
+                        break;
+                    message.WriteByte((byte)b);
                 }
 
-                logger.Debug("Support :: Read() input" + message.ToString());
+                string request = Encoding.UTF8.GetString(message.ToArray());
+                logger.Debug("Support :: Read() input" + request);
 
-                return message.ToString();
+                return request;
             }
             catch (Exception ex)
             {
@@ -166,7 +178,7 @@ namespace Evrinex.SigPlusExtLite.Support
                 Microsoft.Win32.RegistryKey hklmWow64 = Microsoft.Win32.Registry.LocalMachine;
                 if (hklmWow64 != null)
                 {
-                    Microsoft.Win32.RegistryKey key = hklmWow64.OpenSubKey(@"SOFTWARE\Classes\CLSID\{69A40DA3-4D42-11D0-86B0-0000C025864A}\InprocServer32", false);
+                    using (Microsoft.Win32.RegistryKey key = hklmWow64.OpenSubKey(@"SOFTWARE\Classes\CLSID\{69A40DA3-4D42-11D0-86B0-0000C025864A}\InprocServer32", false))
                     if (key != null)
                     {
                         // The unnamed default value holds the DLL path of the registered COM

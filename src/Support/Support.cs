@@ -111,7 +111,16 @@ namespace Evrinex.SigPlusExtLite.Support
                 System.IO.Stream input = Console.OpenStandardInput();
                 int requestLength = 0;
                 byte[] lengthBytes = new byte[4];
-                input.Read(lengthBytes, 0, 4);
+                // The prefix too may arrive in pieces, so it is read until all four bytes are in
+                // or input ends.
+                int lengthRead = 0;
+                while (lengthRead < 4)
+                {
+                    int read = input.Read(lengthBytes, lengthRead, 4 - lengthRead);
+                    if (read <= 0)
+                        break;
+                    lengthRead += read;
+                }
                 // BitConverter uses machine byte order, which on Windows matches the little-endian
                 // length prefix.
                 requestLength = BitConverter.ToInt32(lengthBytes, 0);
@@ -165,9 +174,7 @@ namespace Evrinex.SigPlusExtLite.Support
                 {
                     MemoryStream memoryStream = new MemoryStream();
                     image.Save((System.IO.Stream)memoryStream, System.Drawing.Imaging.ImageFormat.Jpeg);
-                    // GetBuffer returns the whole backing array, which can be longer than the JPEG
-                    // written, so trailing bytes may be encoded too.
-                    return Convert.ToBase64String(memoryStream.GetBuffer());
+                    return Convert.ToBase64String(memoryStream.ToArray());
                 }
             }
             catch (Exception ex)

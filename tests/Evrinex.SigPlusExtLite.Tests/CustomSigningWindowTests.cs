@@ -19,7 +19,7 @@ namespace Evrinex.SigPlusExtLite.Tests
         private static readonly string Png = MakePng();
 
         private static readonly JObject Layout = JObject.Parse(@"{
-            signingWindow: { backColor: '#203040', size: { width: 900, height: 500 }, location: { x: 50, y: 60 }, windowState: 0, formBorderStyle: 1, windowTitle: 'Sign here' },
+            signingWindow: { backColor: '#203040', size: { width: 900, height: 500 }, location: { x: 50, y: 60 }, windowState: 0, formBorderStyle: 1, windowTitle: 'Sign here – Grüße' },
             signingArea: { backColor: 'White', size: { width: 800, height: 300 }, location: { x: 10, y: 10 }, dock: 0 },
             signingWindowIconButtonsContainer: { backColor: '#CCC', size: 80, padding: { all: 4 }, dock: 2 },
             signingWindowIconButtons: { backColor: 'Gray', size: 64, margin: { left: 5 }, iconOK: { backColor: 'Green', image: 'PNG' }, iconCancel: { backColor: 'Red' } } }".Replace("PNG", Png));

@@ -60,15 +60,38 @@ namespace Evrinex.SigPlusExtLite.Tests
             {
                 server.Files["/one.png"] = Picture(first, 500, 300);
                 server.Files["/two.png"] = Picture(second, 500, 300);
-                server.Files["/config.xml"] = Encoding.UTF8.GetBytes("<IdleScreenConfiguration><Configuration><IdleDisplay>true</IdleDisplay>" +
-                    "<Images><ExternalLinksEnabled>true</ExternalLinksEnabled></Images><DeviceType inch=\"10\"><Landscape>" +
-                    "<Link>" + server.Url + "one.png</Link><Link>" + server.Url + "two.png</Link></Landscape></DeviceType></Configuration></IdleScreenConfiguration>");
+                server.Files["/config.xml"] = Encoding.UTF8.GetBytes(LinksConfiguration(server.Url + "one.png", server.Url + "two.png"));
 
                 host.Send("LoadIdleScreen", new { displayType = 0, duration = 300, domainName = "example.org", configurationUrl = configurationUrl ? server.Url + "config.xml" : null });
 
                 Assert.True(Until(() => Pixel(Middle) == (configurationUrl ? first : Idle1)));
                 Assert.True(Until(() => Pixel(Middle) == (configurationUrl ? second : Idle2)));
                 Assert.Equal(configurationUrl ? 2 : 0, server.Requests.Count(path => path.EndsWith(".png")));
+            }
+        }
+
+        [Fact]
+        public void WithoutAConfigurationUrlTheOnePictureThatTheDefaultConfigurationLinksShows()
+        {
+            Color red = Color.FromArgb(0xC0, 0x39, 0x2B);
+            string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), SDKNAME, "Config", "Default", "config_v2.1.xml");
+            string installed = File.ReadAllText(path);
+            using (Server server = new Server())
+            using (Host host = new Host(settings: PenDisplay))
+            {
+                try
+                {
+                    // Downloaded into the domain's folder, below the folder the screen lists.
+                    server.Files["/one.png"] = Picture(red, 500, 300);
+                    File.WriteAllText(path, LinksConfiguration(server.Url + "one.png"));
+
+                    host.Send("LoadIdleScreen", new { displayType = 0, domainName = "example.org" });
+                    Assert.True(Until(() => Pixel(Middle) == red));
+                }
+                finally
+                {
+                    File.WriteAllText(path, installed);
+                }
             }
         }
 
@@ -305,6 +328,12 @@ namespace Evrinex.SigPlusExtLite.Tests
                 bitmap.Save(stream, ImageFormat.Png);
                 return stream.ToArray();
             }
+        }
+
+        private static string LinksConfiguration(params string[] links)
+        {
+            return "<IdleScreenConfiguration><Configuration><IdleDisplay>true</IdleDisplay><Images><ExternalLinksEnabled>true</ExternalLinksEnabled></Images>" +
+                "<DeviceType inch=\"10\"><Landscape>" + string.Concat(links.Select(link => "<Link>" + link + "</Link>")) + "</Landscape></DeviceType></Configuration></IdleScreenConfiguration>";
         }
 
         private static List<string> Files(string folder)
