@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
-using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
@@ -58,8 +57,8 @@ namespace Evrinex.SigPlusExtLite.Tests
             using (Server server = new Server())
             using (Host host = new Host(settings: PenDisplay))
             {
-                server.Files["/one.png"] = Picture(first, 500, 300);
-                server.Files["/two.png"] = Picture(second, 500, 300);
+                server.Files["/one.png"] = Server.Picture(first, 500, 300);
+                server.Files["/two.png"] = Server.Picture(second, 500, 300);
                 server.Files["/config.xml"] = Encoding.UTF8.GetBytes(LinksConfiguration(server.Url + "one.png", server.Url + "two.png"));
 
                 host.Send("LoadIdleScreen", new { displayType = 0, duration = 300, domainName = "example.org", configurationUrl = configurationUrl ? server.Url + "config.xml" : null });
@@ -82,7 +81,7 @@ namespace Evrinex.SigPlusExtLite.Tests
                 try
                 {
                     // Downloaded into the domain's folder, below the folder the screen lists.
-                    server.Files["/one.png"] = Picture(red, 500, 300);
+                    server.Files["/one.png"] = Server.Picture(red, 500, 300);
                     File.WriteAllText(path, LinksConfiguration(server.Url + "one.png"));
 
                     host.Send("LoadIdleScreen", new { displayType = 0, domainName = "example.org" });
@@ -102,9 +101,9 @@ namespace Evrinex.SigPlusExtLite.Tests
             using (Server server = new Server())
             using (Host host = new Host(settings: PenDisplay))
             {
-                server.Files["/one.png"] = Picture(first, 500, 300);
-                server.Files["/two.png"] = Picture(second, 500, 300);
-                server.Files["/tall.png"] = Picture(first, 300, 500);
+                server.Files["/one.png"] = Server.Picture(first, 500, 300);
+                server.Files["/two.png"] = Server.Picture(second, 500, 300);
+                server.Files["/tall.png"] = Server.Picture(first, 300, 500);
 
                 host.Send("DownloadIdleScreenImages", new
                 {
@@ -131,8 +130,8 @@ namespace Evrinex.SigPlusExtLite.Tests
             using (Server server = new Server())
             using (Host host = new Host(settings: PenDisplay))
             {
-                server.Files["/one.png"] = Picture(Color.Red, 50, 30);
-                server.Files["/two.png"] = Picture(Color.Blue, 50, 30);
+                server.Files["/one.png"] = Server.Picture(Color.Red, 50, 30);
+                server.Files["/two.png"] = Server.Picture(Color.Blue, 50, 30);
                 server.Files["/one.txt"] = Encoding.ASCII.GetBytes(Sha256(server.Files["/one.png"]));
                 server.Files["/two.txt"] = Encoding.ASCII.GetBytes(Sha256(server.Files["/two.png"]) + "\n");
                 string org = Path.Combine(host.Home, "config", SDKNAME, "Images", "Downloaded", "Gemview", "example.org", "Landscape", "Org");
@@ -141,7 +140,7 @@ namespace Evrinex.SigPlusExtLite.Tests
                 Func<string, bool> same = name => File.Exists(Path.Combine(org, name)) && File.ReadAllBytes(Path.Combine(org, name)).SequenceEqual(server.Files["/" + name]);
                 Assert.True(Until(() => same("one.png") && same("two.png")));
 
-                server.Files["/one.png"] = Picture(Color.Green, 50, 30);
+                server.Files["/one.png"] = Server.Picture(Color.Green, 50, 30);
                 server.Files["/one.txt"] = Encoding.ASCII.GetBytes(Sha256(server.Files["/one.png"]));
                 host.Send("SyncIdleScreenImages");
 
@@ -157,7 +156,7 @@ namespace Evrinex.SigPlusExtLite.Tests
             Color cyan = Color.FromArgb(0, 0xFF, 0xFF);
             using (Host host = new Host(settings: PenDisplay))
             {
-                host.Send("ModifyIdleScreenLogo", new { domainName = "example.org", logo = Convert.ToBase64String(Picture(cyan, 40, 40)) });
+                host.Send("ModifyIdleScreenLogo", new { domainName = "example.org", logo = Convert.ToBase64String(Server.Picture(cyan, 40, 40)) });
                 host.Send("LoadIdleScreen", new { displayType = 1, displayLogo = true, domainName = "other.example.org" });
                 Assert.True(Until(() => Pixel(Middle) == DefaultPicture && Pixel(Logo) == DefaultLogo));
 
@@ -313,20 +312,6 @@ namespace Evrinex.SigPlusExtLite.Tests
                     graphics.CopyFromScreen(point, Point.Empty, new Size(1, 1));
                 }
                 return Color.FromArgb(pixel.GetPixel(0, 0).ToArgb());
-            }
-        }
-
-        private static byte[] Picture(Color color, int width, int height)
-        {
-            using (Bitmap bitmap = new Bitmap(width, height))
-            using (MemoryStream stream = new MemoryStream())
-            {
-                using (Graphics graphics = Graphics.FromImage(bitmap))
-                {
-                    graphics.Clear(color);
-                }
-                bitmap.Save(stream, ImageFormat.Png);
-                return stream.ToArray();
             }
         }
 

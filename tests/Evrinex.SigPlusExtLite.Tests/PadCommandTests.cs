@@ -37,21 +37,7 @@ namespace Evrinex.SigPlusExtLite.Tests
         /// <summary>
         /// A 60 by 40 red PNG.
         /// </summary>
-        private static readonly byte[] Logo = Png();
-
-        private static byte[] Png()
-        {
-            using (Bitmap bitmap = new Bitmap(60, 40))
-            using (MemoryStream stream = new MemoryStream())
-            {
-                using (Graphics graphics = Graphics.FromImage(bitmap))
-                {
-                    graphics.Clear(Color.Red);
-                }
-                bitmap.Save(stream, ImageFormat.Png);
-                return stream.ToArray();
-            }
-        }
+        private static readonly byte[] Logo = Server.Picture(Color.Red, 60, 40);
 
         /// <summary>
         /// Serves the logo at /logo.png and text at /notapicture.png, on 127.0.0.1.

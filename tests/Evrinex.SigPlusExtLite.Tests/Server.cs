@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Concurrent;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -36,6 +38,23 @@ namespace Evrinex.SigPlusExtLite.Tests
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             return port;
+        }
+
+        /// <summary>
+        /// A PNG of one colour, to serve.
+        /// </summary>
+        public static byte[] Picture(Color color, int width, int height)
+        {
+            using (Bitmap bitmap = new Bitmap(width, height))
+            using (MemoryStream stream = new MemoryStream())
+            {
+                using (Graphics graphics = Graphics.FromImage(bitmap))
+                {
+                    graphics.Clear(color);
+                }
+                bitmap.Save(stream, ImageFormat.Png);
+                return stream.ToArray();
+            }
         }
 
         private void Serve()
