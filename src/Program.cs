@@ -1050,20 +1050,20 @@ namespace Evrinex.SigPlusExtLite
                                         }
                                         break;
                                     case "GetTabletState":
-                                        TabletState tabletState1 = new TabletState();
-                                        tabletState1.responseType = 8;
+                                        TabletState tabletStateResponse = new TabletState();
+                                        tabletStateResponse.responseType = 8;
                                         try
                                         {
-                                            tabletState1.tabletState = sigCaptureEvent.axSigPlusObj.TabletState;
+                                            tabletStateResponse.tabletState = sigCaptureEvent.axSigPlusObj.TabletState;
                                         }
                                         catch (Exception e)
                                         {
-                                            tabletState1.errorMsg = e.Message;
+                                            tabletStateResponse.errorMsg = e.Message;
                                             logger.Debug("GetTabletState command :: Exception: " + e.Message);
                                         }
                                         finally
                                         {
-                                            Global.writeOutputMessage(tabletState1);
+                                            Global.writeOutputMessage(tabletStateResponse);
                                         }
                                         break;
                                     case "SetTabletType":
@@ -1078,22 +1078,22 @@ namespace Evrinex.SigPlusExtLite
                                         }
                                         break;
                                     case "GetTabletType":
-                                        TabletType tabletType1 = new TabletType();
-                                        tabletType1.responseType = 9;
+                                        TabletType tabletTypeResponse = new TabletType();
+                                        tabletTypeResponse.responseType = 9;
                                         try
                                         {
-                                            tabletType1.tabletType = sigCaptureEvent.axSigPlusObj.TabletType;
-                                            tabletType1.status = 1;
+                                            tabletTypeResponse.tabletType = sigCaptureEvent.axSigPlusObj.TabletType;
+                                            tabletTypeResponse.status = 1;
                                         }
                                         catch (Exception e)
                                         {
                                             logger.Debug("GetTabletType command :: Exception: " + e.Message);
-                                            tabletType1.errorMsg = e.Message;
-                                            tabletType1.status = -1;
+                                            tabletTypeResponse.errorMsg = e.Message;
+                                            tabletTypeResponse.status = -1;
                                         }
                                         finally
                                         {
-                                            Global.writeOutputMessage(tabletType1);
+                                            Global.writeOutputMessage(tabletTypeResponse);
                                         }
                                         break;
                                     case "SetTabletCOMPort":
@@ -1108,22 +1108,22 @@ namespace Evrinex.SigPlusExtLite
                                         }
                                         break;
                                     case "GetTabletCOMPort":
-                                        TabletComPort tabletComPort1 = new TabletComPort();
-                                        tabletComPort1.responseType = 10;
+                                        TabletComPort tabletComPortResponse = new TabletComPort();
+                                        tabletComPortResponse.responseType = 10;
                                         try
                                         {
-                                            tabletComPort1.port = sigCaptureEvent.axSigPlusObj.TabletComPort;
-                                            tabletComPort1.status = 1;
+                                            tabletComPortResponse.port = sigCaptureEvent.axSigPlusObj.TabletComPort;
+                                            tabletComPortResponse.status = 1;
                                         }
                                         catch (Exception e)
                                         {
                                             logger.Debug("GetTabletCOMPort command :: Exception: " + e.Message);
-                                            tabletComPort1.errorMsg = e.Message;
-                                            tabletComPort1.status = -1;
+                                            tabletComPortResponse.errorMsg = e.Message;
+                                            tabletComPortResponse.status = -1;
                                         }
                                         finally
                                         {
-                                            Global.writeOutputMessage(tabletComPort1);
+                                            Global.writeOutputMessage(tabletComPortResponse);
                                         }
                                         break;
                                     case "GetLCDSize":
@@ -1217,22 +1217,22 @@ namespace Evrinex.SigPlusExtLite
                                         }
                                         break;
                                     case "GetTabletLogicalXSize":
-                                        LCDSize lcdSize1 = new LCDSize();
-                                        lcdSize1.responseType = 20;
+                                        LCDSize logicalXSizeResponse = new LCDSize();
+                                        logicalXSizeResponse.responseType = 20;
                                         try
                                         {
-                                            lcdSize1.tabletLogicalXSize = Convert.ToInt32(sigCaptureEvent.axSigPlusObj.TabletLogicalXSize);
-                                            lcdSize1.status = 1;
+                                            logicalXSizeResponse.tabletLogicalXSize = Convert.ToInt32(sigCaptureEvent.axSigPlusObj.TabletLogicalXSize);
+                                            logicalXSizeResponse.status = 1;
                                         }
                                         catch (Exception e)
                                         {
                                             logger.Debug("GetTabletLogicalXSize command :: Exception: " + e.Message);
-                                            lcdSize1.status = -1;
-                                            lcdSize1.errorMsg = e.Message;
+                                            logicalXSizeResponse.status = -1;
+                                            logicalXSizeResponse.errorMsg = e.Message;
                                         }
                                         finally
                                         {
-                                            Global.writeOutputMessage(lcdSize1);
+                                            Global.writeOutputMessage(logicalXSizeResponse);
                                         }
                                         break;
                                     case "SetTabletLogicalYSize":
@@ -1254,22 +1254,22 @@ namespace Evrinex.SigPlusExtLite
                                         }
                                         break;
                                     case "GetTabletLogicalYSize":
-                                        LCDSize lcdSize2 = new LCDSize();
-                                        lcdSize2.responseType = 21;
+                                        LCDSize logicalYSizeResponse = new LCDSize();
+                                        logicalYSizeResponse.responseType = 21;
                                         try
                                         {
-                                            lcdSize2.tabletLogicalYSize = Convert.ToInt32(sigCaptureEvent.axSigPlusObj.TabletLogicalYSize);
-                                            lcdSize2.status = 1;
+                                            logicalYSizeResponse.tabletLogicalYSize = Convert.ToInt32(sigCaptureEvent.axSigPlusObj.TabletLogicalYSize);
+                                            logicalYSizeResponse.status = 1;
                                         }
                                         catch (Exception e)
                                         {
                                             logger.Debug("GetTabletLogicalYSize command :: Exception: " + e.Message);
-                                            lcdSize2.status = -1;
-                                            lcdSize2.errorMsg = e.Message;
+                                            logicalYSizeResponse.status = -1;
+                                            logicalYSizeResponse.errorMsg = e.Message;
                                         }
                                         finally
                                         {
-                                            Global.writeOutputMessage(lcdSize2);
+                                            Global.writeOutputMessage(logicalYSizeResponse);
                                         }
                                         break;
                                     case "SetTabletXStart":
@@ -1291,22 +1291,22 @@ namespace Evrinex.SigPlusExtLite
                                         }
                                         break;
                                     case "GetTabletXStart":
-                                        LCDSignatureWindow sigWindow1 = new LCDSignatureWindow();
-                                        sigWindow1.responseType = 36;
+                                        LCDSignatureWindow tabletXStartResponse = new LCDSignatureWindow();
+                                        tabletXStartResponse.responseType = 36;
                                         try
                                         {
-                                            sigWindow1.tabletXStart = Convert.ToInt32(sigCaptureEvent.axSigPlusObj.TabletXStart);
-                                            sigWindow1.status = 1;
+                                            tabletXStartResponse.tabletXStart = Convert.ToInt32(sigCaptureEvent.axSigPlusObj.TabletXStart);
+                                            tabletXStartResponse.status = 1;
                                         }
                                         catch (Exception e)
                                         {
                                             logger.Debug("GetTabletXStart command :: Exception: " + e.Message);
-                                            sigWindow1.errorMsg = e.Message;
-                                            sigWindow1.status = -1;
+                                            tabletXStartResponse.errorMsg = e.Message;
+                                            tabletXStartResponse.status = -1;
                                         }
                                         finally
                                         {
-                                            Global.writeOutputMessage(sigWindow1);
+                                            Global.writeOutputMessage(tabletXStartResponse);
                                         }
                                         break;
                                     case "SetTabletXStop":
@@ -1328,22 +1328,22 @@ namespace Evrinex.SigPlusExtLite
                                         }
                                         break;
                                     case "GetTabletXStop":
-                                        LCDSignatureWindow sigWindow2 = new LCDSignatureWindow();
-                                        sigWindow2.responseType = 37;
+                                        LCDSignatureWindow tabletXStopResponse = new LCDSignatureWindow();
+                                        tabletXStopResponse.responseType = 37;
                                         try
                                         {
-                                            sigWindow2.tabletXStop = Convert.ToInt32(sigCaptureEvent.axSigPlusObj.TabletXStop);
-                                            sigWindow2.status = 1;
+                                            tabletXStopResponse.tabletXStop = Convert.ToInt32(sigCaptureEvent.axSigPlusObj.TabletXStop);
+                                            tabletXStopResponse.status = 1;
                                         }
                                         catch (Exception e)
                                         {
                                             logger.Debug("GetTabletXStop command :: Exception: " + e.Message);
-                                            sigWindow2.errorMsg = e.Message;
-                                            sigWindow2.status = -1;
+                                            tabletXStopResponse.errorMsg = e.Message;
+                                            tabletXStopResponse.status = -1;
                                         }
                                         finally
                                         {
-                                            Global.writeOutputMessage(sigWindow2);
+                                            Global.writeOutputMessage(tabletXStopResponse);
                                         }
                                         break;
                                     case "SetTabletYStart":
@@ -1365,22 +1365,22 @@ namespace Evrinex.SigPlusExtLite
                                         }
                                         break;
                                     case "GetTabletYStart":
-                                        LCDSignatureWindow sigWindow3 = new LCDSignatureWindow();
-                                        sigWindow3.responseType = 38;
+                                        LCDSignatureWindow tabletYStartResponse = new LCDSignatureWindow();
+                                        tabletYStartResponse.responseType = 38;
                                         try
                                         {
-                                            sigWindow3.tabletYStart = Convert.ToInt32(sigCaptureEvent.axSigPlusObj.TabletYStart);
-                                            sigWindow3.status = 1;
+                                            tabletYStartResponse.tabletYStart = Convert.ToInt32(sigCaptureEvent.axSigPlusObj.TabletYStart);
+                                            tabletYStartResponse.status = 1;
                                         }
                                         catch (Exception e)
                                         {
                                             logger.Debug("GetTabletYStart command :: Exception: " + e.Message);
-                                            sigWindow3.errorMsg = e.Message;
-                                            sigWindow3.status = -1;
+                                            tabletYStartResponse.errorMsg = e.Message;
+                                            tabletYStartResponse.status = -1;
                                         }
                                         finally
                                         {
-                                            Global.writeOutputMessage(sigWindow3);
+                                            Global.writeOutputMessage(tabletYStartResponse);
                                         }
                                         break;
                                     case "SetTabletYStop":
@@ -1402,22 +1402,22 @@ namespace Evrinex.SigPlusExtLite
                                         }
                                         break;
                                     case "GetTabletYStop":
-                                        LCDSignatureWindow sigWindow4 = new LCDSignatureWindow();
-                                        sigWindow4.responseType = 39;
+                                        LCDSignatureWindow tabletYStopResponse = new LCDSignatureWindow();
+                                        tabletYStopResponse.responseType = 39;
                                         try
                                         {
-                                            sigWindow4.tabletYStop = Convert.ToInt32(sigCaptureEvent.axSigPlusObj.TabletYStop);
-                                            sigWindow4.status = 1;
+                                            tabletYStopResponse.tabletYStop = Convert.ToInt32(sigCaptureEvent.axSigPlusObj.TabletYStop);
+                                            tabletYStopResponse.status = 1;
                                         }
                                         catch (Exception e)
                                         {
                                             logger.Debug("GetTabletYStop command :: Exception: " + e.Message);
-                                            sigWindow4.errorMsg = e.Message;
-                                            sigWindow4.status = -1;
+                                            tabletYStopResponse.errorMsg = e.Message;
+                                            tabletYStopResponse.status = -1;
                                         }
                                         finally
                                         {
-                                            Global.writeOutputMessage(sigWindow4);
+                                            Global.writeOutputMessage(tabletYStopResponse);
                                         }
                                         break;
                                     case "SetJustifyMode":
@@ -1639,23 +1639,23 @@ namespace Evrinex.SigPlusExtLite
                                         }
                                         break;
                                     case "GetImageHeight":
-                                        LCDTablet lcdHeight1 = new LCDTablet();
+                                        LCDTablet lcdHeightResponse = new LCDTablet();
                                         try
                                         {
-                                            lcdHeight1 = JsonConvert.DeserializeObject<LCDTablet>(text);
-                                            lcdHeight1.height = sigCaptureEvent.axSigPlusObj.ImageYSize;
-                                            lcdHeight1.status = 1;
-                                            lcdHeight1.responseType = 44;
+                                            lcdHeightResponse = JsonConvert.DeserializeObject<LCDTablet>(text);
+                                            lcdHeightResponse.height = sigCaptureEvent.axSigPlusObj.ImageYSize;
+                                            lcdHeightResponse.status = 1;
+                                            lcdHeightResponse.responseType = 44;
                                         }
                                         catch (Exception e)
                                         {
                                             logger.Debug("GetImageHeight command :: Exception: " + e.Message);
-                                            lcdHeight1.errorMsg = e.Message;
-                                            lcdHeight1.status = -1;
+                                            lcdHeightResponse.errorMsg = e.Message;
+                                            lcdHeightResponse.status = -1;
                                         }
                                         finally
                                         {
-                                            Global.writeOutputMessage(lcdHeight1);
+                                            Global.writeOutputMessage(lcdHeightResponse);
                                         }
                                         break;
                                     case "LCDWriteImage":
@@ -1717,10 +1717,10 @@ namespace Evrinex.SigPlusExtLite
                                         {
                                             try
                                             {
-                                                StringBuilder text1 = new StringBuilder(text);
-                                                byte[] bytes = new byte[text1.Length];
-                                                for (int i = 0; i < text1.Length; ++i)
-                                                    bytes[i] = (byte)text1[i];
+                                                StringBuilder requestChars = new StringBuilder(text);
+                                                byte[] bytes = new byte[requestChars.Length];
+                                                for (int i = 0; i < requestChars.Length; ++i)
+                                                    bytes[i] = (byte)requestChars[i];
                                                 LCDWriteString writeString = JsonConvert.DeserializeObject<LCDWriteString>(Encoding.UTF8.GetString(bytes));
                                                 sigCaptureEvent.axSigPlusObj.LCDWriteString(writeString.destination, writeString.mode, writeString.xPos, writeString.yPos, (short)0, (short)0, (short)0, writeString.text);
                                                 lcdWriteImageResponse.status = 1;
