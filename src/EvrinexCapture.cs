@@ -248,7 +248,7 @@ namespace Evrinex.SigPlusExtLite
                         if (axSigPlus.TabletState == 1)
                         {
                             LoggerWrapper.Log("EvrinexCapture :: StartSign() :: CONNECTION IS TRUE : Open and start receiving points.", LoggerWrapper.LoggingType.DEBUG);
-                            LoggerWrapper.Log("EvrinexCapture :: StartSign() :: TabletType = " + (int)axSigPlus.TabletType, LoggerWrapper.LoggingType.DEBUG);
+                            LoggerWrapper.Log("EvrinexCapture :: StartSign() :: TabletType = " + axSigPlus.TabletType, LoggerWrapper.LoggingType.DEBUG);
                             LoggerWrapper.Log("EvrinexCapture :: StartSign() :: TabletState " + axSigPlus.TabletState.ToString(), LoggerWrapper.LoggingType.DEBUG);
 
                             // Enables pen events. This runs before the pad name is read because
@@ -332,7 +332,7 @@ namespace Evrinex.SigPlusExtLite
                     if (axSigPlus.TabletState == 1)
                     {
                         LoggerWrapper.Log("EvrinexCapture :: StartSign() :: CONNECTION IS TRUE : Open and start receiving points.", LoggerWrapper.LoggingType.DEBUG);
-                        LoggerWrapper.Log("EvrinexCapture :: StartSign() :: TabletType = " + (int)axSigPlus.TabletType, LoggerWrapper.LoggingType.DEBUG);
+                        LoggerWrapper.Log("EvrinexCapture :: StartSign() :: TabletType = " + axSigPlus.TabletType, LoggerWrapper.LoggingType.DEBUG);
                         LoggerWrapper.Log("EvrinexCapture :: StartSign() :: TabletState " + axSigPlus.TabletState.ToString(), LoggerWrapper.LoggingType.DEBUG);
 
                         axSigPlus.SetEventEnableMask(1);
@@ -524,7 +524,7 @@ namespace Evrinex.SigPlusExtLite
 
                 // _devicesType is set only through the DevicesType property. Any value other than
                 // "GemView", including empty, takes the standard pad branch.
-                if (_devicesType.ToString() == "GemView")
+                if (_devicesType == "GemView")
                 {
                     LoggerWrapper.Log("EvrinexCapture :: IsEvrinexPadConnected() :: Device type is GEMVIEW", LoggerWrapper.LoggingType.DEBUG);
                     if (isGemViewConnected)

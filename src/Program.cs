@@ -378,7 +378,7 @@ namespace Evrinex.SigPlusExtLite
 
                                                     sigCapture.Sign = sign;
 
-                                                    sigCapture.AxSigPlus.ClearSigWindow((short)0);
+                                                    sigCapture.AxSigPlus.ClearSigWindow(0);
 
                                                     sigCapture.ShowDialog();
                                                 }
@@ -421,7 +421,7 @@ namespace Evrinex.SigPlusExtLite
                                             sigCaptureEvent.axSigPlusObj.AutoKeyData = sign.encryptionKey;
                                             sigCaptureEvent.axSigPlusObj.AutoKeyFinish();
                                             sigCaptureEvent.axSigPlusObj.SigCompressionMode = sign.sigCompressionMode;
-                                            sigCaptureEvent.axSigPlusObj.EncryptionMode = (short)sign.encryptionMode;
+                                            sigCaptureEvent.axSigPlusObj.EncryptionMode = sign.encryptionMode;
                                             response.status = 1;
                                         }
                                         catch (Exception e)
@@ -439,7 +439,7 @@ namespace Evrinex.SigPlusExtLite
                                         try
                                         {
                                             Sign sign = JsonConvert.DeserializeObject<Sign>(text);
-                                            sigCaptureEvent.axSigPlusObj.EncryptionMode = (short)sign.encryptionMode;
+                                            sigCaptureEvent.axSigPlusObj.EncryptionMode = sign.encryptionMode;
                                         }
                                         catch (Exception e)
                                         {
@@ -583,7 +583,7 @@ namespace Evrinex.SigPlusExtLite
                                             sigCaptureEvent.axSigPlusObj.AutoKeyStart();
                                             sigCaptureEvent.axSigPlusObj.AutoKeyData = sign.encryptionKey;
                                             sigCaptureEvent.axSigPlusObj.AutoKeyFinish();
-                                            sigCaptureEvent.axSigPlusObj.EncryptionMode = (short)sign.encryptionMode;
+                                            sigCaptureEvent.axSigPlusObj.EncryptionMode = sign.encryptionMode;
                                             sigCaptureEvent.axSigPlusObj.SigCompressionMode = sign.sigCompressionMode;
                                             sigCaptureEvent.axSigPlusObj.SigString = sign.sigString;
                                         }
@@ -630,11 +630,11 @@ namespace Evrinex.SigPlusExtLite
                                             {
                                                 if (sigCaptureEvent.axSigPlusObj.NumberOfTabletPoints() > 0)
                                                 {
-                                                    sigCaptureEvent.axSigPlusObj.ClearSigWindow((short)1);
+                                                    sigCaptureEvent.axSigPlusObj.ClearSigWindow(1);
                                                     sigCaptureEvent.axSigPlusObj.KeyPadClearHotSpotList();
                                                     sigCaptureEvent.axSigPlusObj.LCDCaptureMode = 1;
                                                     sigCaptureEvent.axSigPlusObj.ClearTablet();
-                                                    sigCaptureEvent.axSigPlusObj.TabletState = (short)0;
+                                                    sigCaptureEvent.axSigPlusObj.TabletState = 0;
                                                     stopSignResponse.status = 1;
                                                 }
                                                 else
@@ -644,7 +644,7 @@ namespace Evrinex.SigPlusExtLite
                                             }
                                             else if (!sign.completed)
                                             {
-                                                sigCaptureEvent.axSigPlusObj.ClearSigWindow((short)1);
+                                                sigCaptureEvent.axSigPlusObj.ClearSigWindow(1);
                                                 sigCaptureEvent.axSigPlusObj.KeyPadClearHotSpotList();
                                                 sigCaptureEvent.axSigPlusObj.LCDCaptureMode = 1;
                                                 sigCaptureEvent.axSigPlusObj.ClearTablet();
@@ -664,7 +664,7 @@ namespace Evrinex.SigPlusExtLite
                                     case "ClearSign":
                                         try
                                         {
-                                            sigCaptureEvent.axSigPlusObj.ClearSigWindow((short)1);
+                                            sigCaptureEvent.axSigPlusObj.ClearSigWindow(1);
                                             sigCaptureEvent.axSigPlusObj.KeyPadClearHotSpotList();
                                             sigCaptureEvent.axSigPlusObj.LCDCaptureMode = 1;
                                             sigCaptureEvent.axSigPlusObj.ClearTablet();
@@ -786,7 +786,7 @@ namespace Evrinex.SigPlusExtLite
                                             // reset the instance to the global capture class variable.
                                             deviceStatusRequest.Capture = capture;
 
-                                            sigCaptureEvent.axSigPlusObj.TabletState = (short)0;
+                                            sigCaptureEvent.axSigPlusObj.TabletState = 0;
                                         }
                                         catch (Exception e)
                                         {
@@ -1722,7 +1722,7 @@ namespace Evrinex.SigPlusExtLite
                                                 for (int i = 0; i < requestChars.Length; ++i)
                                                     bytes[i] = (byte)requestChars[i];
                                                 LCDWriteString writeString = JsonConvert.DeserializeObject<LCDWriteString>(Encoding.UTF8.GetString(bytes));
-                                                sigCaptureEvent.axSigPlusObj.LCDWriteString(writeString.destination, writeString.mode, writeString.xPos, writeString.yPos, (short)0, (short)0, (short)0, writeString.text);
+                                                sigCaptureEvent.axSigPlusObj.LCDWriteString(writeString.destination, writeString.mode, writeString.xPos, writeString.yPos, 0, 0, 0, writeString.text);
                                                 lcdWriteImageResponse.status = 1;
                                             }
                                             catch (Exception e)
@@ -1995,7 +1995,7 @@ namespace Evrinex.SigPlusExtLite
                                             sigCaptureEvent.axSigPlusObj.AutoKeyData = sign.encryptionKey;
                                             sigCaptureEvent.axSigPlusObj.AutoKeyFinish();
                                             sigCaptureEvent.axSigPlusObj.SigCompressionMode = sign.sigCompressionMode;
-                                            sigCaptureEvent.axSigPlusObj.EncryptionMode = (short)sign.encryptionMode;
+                                            sigCaptureEvent.axSigPlusObj.EncryptionMode = sign.encryptionMode;
                                             response.status = 1;
                                         }
                                         catch (Exception e)
@@ -2013,7 +2013,7 @@ namespace Evrinex.SigPlusExtLite
                                         try
                                         {
                                             Sign sign = JsonConvert.DeserializeObject<Sign>(text);
-                                            sigCaptureEvent.axSigPlusObj.EncryptionMode = (short)sign.encryptionMode;
+                                            sigCaptureEvent.axSigPlusObj.EncryptionMode = sign.encryptionMode;
                                         }
                                         catch (Exception e)
                                         {
@@ -2132,9 +2132,9 @@ namespace Evrinex.SigPlusExtLite
 
                                                     sigCapture.Sign = sign;
 
-                                                    sigCapture.AxSigPlus.ClearSigWindow((short)0);
+                                                    sigCapture.AxSigPlus.ClearSigWindow(0);
 
-                                                    sigCapture.AxSigPlus.TabletState = (short)1;
+                                                    sigCapture.AxSigPlus.TabletState = 1;
 
                                                     sigCapture.ShowDialog();
                                                 }
@@ -2156,11 +2156,11 @@ namespace Evrinex.SigPlusExtLite
                                             {
                                                 if (sigCaptureEvent.axSigPlusObj.NumberOfTabletPoints() > 0)
                                                 {
-                                                    sigCaptureEvent.axSigPlusObj.ClearSigWindow((short)1);
+                                                    sigCaptureEvent.axSigPlusObj.ClearSigWindow(1);
                                                     sigCaptureEvent.axSigPlusObj.KeyPadClearHotSpotList();
                                                     sigCaptureEvent.axSigPlusObj.LCDCaptureMode = 1;
                                                     sigCaptureEvent.axSigPlusObj.ClearTablet();
-                                                    sigCaptureEvent.axSigPlusObj.TabletState = (short)0;
+                                                    sigCaptureEvent.axSigPlusObj.TabletState = 0;
                                                     stopSignResponse.status = 1;
                                                 }
                                                 else
@@ -2170,7 +2170,7 @@ namespace Evrinex.SigPlusExtLite
                                             }
                                             else if (!sign.completed)
                                             {
-                                                sigCaptureEvent.axSigPlusObj.ClearSigWindow((short)1);
+                                                sigCaptureEvent.axSigPlusObj.ClearSigWindow(1);
                                                 sigCaptureEvent.axSigPlusObj.KeyPadClearHotSpotList();
                                                 sigCaptureEvent.axSigPlusObj.LCDCaptureMode = 1;
                                                 sigCaptureEvent.axSigPlusObj.ClearTablet();
@@ -2190,7 +2190,7 @@ namespace Evrinex.SigPlusExtLite
                                     case "ClearSign":
                                         try
                                         {
-                                            sigCaptureEvent.axSigPlusObj.ClearSigWindow((short)1);
+                                            sigCaptureEvent.axSigPlusObj.ClearSigWindow(1);
                                             sigCaptureEvent.axSigPlusObj.KeyPadClearHotSpotList();
                                             sigCaptureEvent.axSigPlusObj.LCDCaptureMode = 1;
                                             sigCaptureEvent.axSigPlusObj.ClearTablet();
@@ -2303,7 +2303,7 @@ namespace Evrinex.SigPlusExtLite
                                             sigCaptureEvent.axSigPlusObj.AutoKeyStart();
                                             sigCaptureEvent.axSigPlusObj.AutoKeyData = sign.encryptionKey;
                                             sigCaptureEvent.axSigPlusObj.AutoKeyFinish();
-                                            sigCaptureEvent.axSigPlusObj.EncryptionMode = (short)sign.encryptionMode;
+                                            sigCaptureEvent.axSigPlusObj.EncryptionMode = sign.encryptionMode;
                                             sigCaptureEvent.axSigPlusObj.SigCompressionMode = sign.sigCompressionMode;
                                             sigCaptureEvent.axSigPlusObj.SigString = sign.sigString;
                                         }

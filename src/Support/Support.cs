@@ -170,10 +170,10 @@ namespace Evrinex.SigPlusExtLite.Support
                 axSigPlus.BitMapBufferSize();
                 byte[] bitmapBytes = (byte[])axSigPlus.GetBitmapBufferBytes();
                 axSigPlus.BitMapBufferClose();
-                using (Image image = Image.FromStream((System.IO.Stream)new MemoryStream(bitmapBytes)))
+                using (Image image = Image.FromStream(new MemoryStream(bitmapBytes)))
                 {
                     MemoryStream memoryStream = new MemoryStream();
-                    image.Save((System.IO.Stream)memoryStream, System.Drawing.Imaging.ImageFormat.Jpeg);
+                    image.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Jpeg);
                     return Convert.ToBase64String(memoryStream.ToArray());
                 }
             }
