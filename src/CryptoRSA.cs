@@ -193,13 +193,13 @@ namespace Evrinex.SigPlusExtLite
 				MemoryStream oMsEncrypt = new MemoryStream();
 				AES.Mode = CipherMode.CBC;
 				AES.Padding = PaddingMode.PKCS7;
-				CryptoStream oCsEncrpyt = new CryptoStream(oMsEncrypt, AES.CreateEncryptor(), CryptoStreamMode.Write);
-				oCsEncrpyt.Write(data, 0, data.Length);
+				CryptoStream oCsEncrypt = new CryptoStream(oMsEncrypt, AES.CreateEncryptor(), CryptoStreamMode.Write);
+				oCsEncrypt.Write(data, 0, data.Length);
 				// FlushFinalBlock writes the last padded block before ToArray; PKCS7 always adds 1
 				// to 16 bytes, so 20 input bytes give 32 output bytes.
-				oCsEncrpyt.FlushFinalBlock();
+				oCsEncrypt.FlushFinalBlock();
 				byte[] b = oMsEncrypt.ToArray();
-				oCsEncrpyt.Close();
+				oCsEncrypt.Close();
 				oMsEncrypt.Close();
 				return b;
 				

@@ -244,10 +244,10 @@ namespace Evrinex.SigPlusExtLite.Support
             else
             {
                 fFinalFontSize = GetMaxFontSizeForText(strFirstText, fFinalFontSize, iAvailableWidth, out strLine1, out strLine2);
-                float fFirstFinalFonSize = GetMaxFontSizeForText(strSecondText, fFinalFontSize, iAvailableWidth, out strTemp1, out strTemp2);
+                float fFirstFinalFontSize = GetMaxFontSizeForText(strSecondText, fFinalFontSize, iAvailableWidth, out strTemp1, out strTemp2);
 
-                if (fFirstFinalFonSize < fFinalFontSize)
-                    fFinalFontSize = GetMaxFontSizeForText(strFirstText, fFirstFinalFonSize, iAvailableWidth, out strLine1, out strLine2);
+                if (fFirstFinalFontSize < fFinalFontSize)
+                    fFinalFontSize = GetMaxFontSizeForText(strFirstText, fFirstFinalFontSize, iAvailableWidth, out strLine1, out strLine2);
 
                 iLines = 4;
 

@@ -9,7 +9,7 @@ namespace Evrinex.SigPlusExtLite
         /// Returns 1 when the SHA-256 of the data, as hex, is the hash text (letter case and the
         /// white space round it, as a hash file holds it, aside); otherwise 0.
         /// </summary>
-        public int VerifiyHash(string hash, byte[] data)
+        public int VerifyHash(string hash, byte[] data)
         {
             using (SHA256 sha256 = SHA256.Create())
             {

@@ -54,7 +54,7 @@ namespace Evrinex.SigPlusExtLite
             }
         }
 
-        public static void Log(string message, LoggingType loggintType, Exception ex)
+        public static void Log(string message, LoggingType loggingType, Exception ex)
         {
             if (EnableLogging)
             {
@@ -65,7 +65,7 @@ namespace Evrinex.SigPlusExtLite
                     message += " EX: " + ex.Message;
                 }
 
-                switch (loggintType)
+                switch (loggingType)
                 {
                     case LoggingType.DEBUG:
                         log.Debug(message);

@@ -778,11 +778,11 @@ namespace Evrinex.SigPlusExtLite
                     Directory.CreateDirectory(downloadedImagesPath);
                 }
 
-                string deafultImagesPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), SDKNAME, IMAGES, DEFAULT);
+                string defaultImagesPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), SDKNAME, IMAGES, DEFAULT);
 
-                if (!Directory.Exists(deafultImagesPath))
+                if (!Directory.Exists(defaultImagesPath))
                 {
-                    Directory.CreateDirectory(deafultImagesPath);
+                    Directory.CreateDirectory(defaultImagesPath);
                 }
 
                 logger.Debug("Default config path: " + defaultConfigPath);
@@ -929,7 +929,7 @@ namespace Evrinex.SigPlusExtLite
                                                         // A result of 1 is taken as a match. One matching
                                                         // file anywhere in the folder is enough to skip this
                                                         // link's download, whichever file it is.
-                                                        int result = imgHash.VerifiyHash(localHash, FileData); // Will validate a hash that valid fileName
+                                                        int result = imgHash.VerifyHash(localHash, FileData); // Will validate a hash that valid fileName
 
                                                         if (result == 1)
                                                         {
@@ -967,7 +967,7 @@ namespace Evrinex.SigPlusExtLite
                         }
                         else
                         {
-                            imageFolderPath = deafultImagesPath;
+                            imageFolderPath = defaultImagesPath;
                         }
                     }
                 }

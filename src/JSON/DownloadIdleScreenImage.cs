@@ -154,7 +154,7 @@ namespace Evrinex.SigPlusExtLite.JSON
                 string hash = await httpClient.GetStringAsync(Path.ChangeExtension(link, ".txt"));
                 string imagePath = Path.Combine(folder, Path.GetFileName(link));
 
-                if (!File.Exists(imagePath) || new ImageHash().VerifiyHash(hash, File.ReadAllBytes(imagePath)) != 1)
+                if (!File.Exists(imagePath) || new ImageHash().VerifyHash(hash, File.ReadAllBytes(imagePath)) != 1)
                 {
                     await FetchImage(link, folder);
                 }

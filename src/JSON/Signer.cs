@@ -46,7 +46,7 @@ namespace Evrinex.SigPlusExtLite.JSON
         public bool displayCustomText { get; set; }
         public string errorMsg { get; set; }
 
-        #endregion SignerPrams
+        #endregion SignerParams
 
 
         #region perform_actions
@@ -153,7 +153,7 @@ namespace Evrinex.SigPlusExtLite.JSON
             }
         }
 
-        public void SetRawaDataFormat()
+        public void SetRawDataFormat()
         {
             signerResponse.responseType = 30;
             try

@@ -99,9 +99,9 @@ namespace Evrinex.SigPlusExtLite.Support
                     System.Threading.Monitor.Exit(_object);
                 }
             }
-            catch (System.Threading.SynchronizationLockException exeception)
+            catch (System.Threading.SynchronizationLockException exception)
             {
-                LoggerWrapper.Log("Support :: writeOutputMessage() :: SynchronizationLockException" + exeception.Message, LoggerWrapper.LoggingType.DEBUG);
+                LoggerWrapper.Log("Support :: writeOutputMessage() :: SynchronizationLockException" + exception.Message, LoggerWrapper.LoggingType.DEBUG);
             }
         }
         public static string Read()

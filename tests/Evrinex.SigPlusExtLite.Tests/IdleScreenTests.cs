@@ -244,7 +244,7 @@ namespace Evrinex.SigPlusExtLite.Tests
             // A hash file may hold the hex text in capitals and end with a line break.
             hash = asHashFile ? hash.ToUpperInvariant() + "\r\n" : hash;
 
-            Assert.Equal(expected, new ImageHash().VerifiyHash(hash, Encoding.ASCII.GetBytes("picture")));
+            Assert.Equal(expected, new ImageHash().VerifyHash(hash, Encoding.ASCII.GetBytes("picture")));
         }
 
         [Fact]
