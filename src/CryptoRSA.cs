@@ -82,36 +82,36 @@ namespace Evrinex.SigPlusExtLite
 			{
 
 				uint cbASN = 0;
-				byte[] tempCert;
-				tempCert = Cert.GetPublicKey();
-				pcbRSAPublicKeyBlob = Marshal.AllocHGlobal(tempCert.Length);
-				Marshal.Copy(tempCert, 0, pcbRSAPublicKeyBlob, tempCert.Length);
+				byte[] publicKey;
+				publicKey = Cert.GetPublicKey();
+				pcbRSAPublicKeyBlob = Marshal.AllocHGlobal(publicKey.Length);
+				Marshal.Copy(publicKey, 0, pcbRSAPublicKeyBlob, publicKey.Length);
 				// The first call passes a null output buffer, so it only writes the needed size
 				// into cbASN for the second call.
-				if (Global.CryptDecodeObjectEx(ENCODING_TYPE, RSA_CSP_PUBLICKEYBLOB, pcbRSAPublicKeyBlob, (uint)tempCert.Length, 0, System.IntPtr.Zero, System.IntPtr.Zero, ref cbASN))
+				if (Global.CryptDecodeObjectEx(ENCODING_TYPE, RSA_CSP_PUBLICKEYBLOB, pcbRSAPublicKeyBlob, (uint)publicKey.Length, 0, System.IntPtr.Zero, System.IntPtr.Zero, ref cbASN))
 				{
 					pbRSAPublicKey = Marshal.AllocHGlobal((int)cbASN);
-					if (Global.CryptDecodeObjectEx(ENCODING_TYPE, RSA_CSP_PUBLICKEYBLOB, pcbRSAPublicKeyBlob, (uint)tempCert.Length, 0, new IntPtr(), pbRSAPublicKey, ref cbASN))
+					if (Global.CryptDecodeObjectEx(ENCODING_TYPE, RSA_CSP_PUBLICKEYBLOB, pcbRSAPublicKeyBlob, (uint)publicKey.Length, 0, new IntPtr(), pbRSAPublicKey, ref cbASN))
 					{
-						byte[] cert1 = new byte[(int)cbASN];
-						Marshal.Copy(pbRSAPublicKey, cert1, 0, (int)cbASN);
+						byte[] structInfo = new byte[(int)cbASN];
+						Marshal.Copy(pbRSAPublicKey, structInfo, 0, (int)cbASN);
 						PUBKEYBLOBHEADERS Header = (PUBKEYBLOBHEADERS)Marshal.PtrToStructure(pbRSAPublicKey, typeof(PUBKEYBLOBHEADERS));
-						int strucLength = Marshal.SizeOf(Header);
+						int headerSize = Marshal.SizeOf(Header);
 						// Blob integers are little-endian but RSAParameters wants big-endian, so
 						// the exponent bytes are reversed (65537 becomes 00 01 00 01).
-						byte[] cbPK1 = BitConverter.GetBytes(Header.pubexp);
-						Array.Reverse(cbPK1);
+						byte[] exponent = BitConverter.GetBytes(Header.pubexp);
+						Array.Reverse(exponent);
 						// The modulus length in bytes comes from the bit length, so 2048 bits
 						// gives 256 bytes.
-						int nPKLen1 = (int)Header.bitlen / 8;
-						byte[] cbPK2 = new byte[nPKLen1];
-						// The modulus starts right after the header, so strucLength is the offset
+						int modulusLength = (int)Header.bitlen / 8;
+						byte[] modulus = new byte[modulusLength];
+						// The modulus starts right after the header, so headerSize is the offset
 						// into the decoded blob.
-						Array.Copy(cert1, strucLength, cbPK2, 0, nPKLen1);
+						Array.Copy(structInfo, headerSize, modulus, 0, modulusLength);
 						// The modulus is reversed to big-endian for the same reason as the
 						// exponent.
-						Array.Reverse(cbPK2);
-						RSAParameters dp = new RSAParameters { Modulus = cbPK2, Exponent = cbPK1 };
+						Array.Reverse(modulus);
+						RSAParameters dp = new RSAParameters { Modulus = modulus, Exponent = exponent };
 						RSA_Remote?.Dispose();
 						RSA_Remote = new RSACryptoServiceProvider();
 						RSA_Remote.ImportParameters(dp);

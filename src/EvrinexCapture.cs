@@ -441,11 +441,11 @@ namespace Evrinex.SigPlusExtLite
             {
                 LoggerWrapper.Log("EvrinexCapture :: IsPadConnected() :: In IsPadConnected", LoggerWrapper.LoggingType.DEBUG);
 
-                bool _isConnected = false;
+                bool isConnected = false;
 
                 if (isRemoteEnvironment)
                 {
-                    _isConnected = IsEvrinexPadConnected(axSigPlus);
+                    isConnected = IsEvrinexPadConnected(axSigPlus);
                 }
                 else
                 {
@@ -453,16 +453,16 @@ namespace Evrinex.SigPlusExtLite
                     if (isGemViewConnected)
                     {
                         LoggerWrapper.Log("EvrinexCapture :: IsPadConnected() :: LOCAL connection set to false for Evrinex device.", LoggerWrapper.LoggingType.DEBUG);
-                        _isConnected = false;
+                        isConnected = false;
                     }
                     else
                     {
                         LoggerWrapper.Log("EvrinexCapture :: IsPadConnected() :: LOCAL Before calling IsEvrinexConnected.", LoggerWrapper.LoggingType.DEBUG);
-                        _isConnected = IsEvrinexPadConnected(axSigPlus);
+                        isConnected = IsEvrinexPadConnected(axSigPlus);
                     }
                 }
 
-                if (_isConnected)
+                if (isConnected)
                 {
                     LoggerWrapper.Log("EvrinexCapture :: IsPadConnected() :: CONNECTION IS TRUE.", LoggerWrapper.LoggingType.DEBUG);
 

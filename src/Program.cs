@@ -817,17 +817,15 @@ namespace Evrinex.SigPlusExtLite
                                                 if (!mutex.WaitOne(0, false))
                                                 {
                                                     Process[] processes = Process.GetProcessesByName("Evrinex.SigPlusExtLite");
-                                                    if (Process.GetProcessesByName("Evrinex.SigPlusExtLite").Count() > 1)
+                                                    if (processes.Count() > 1)
                                                     {
-                                                        int counter = 0;
                                                         foreach (Process p in processes)
                                                         {
-                                                            if (processes[counter].MainWindowTitle != "Evrinex SigPlusExtLite Idle Screen")
+                                                            if (p.MainWindowTitle != "Evrinex SigPlusExtLite Idle Screen")
                                                             {
                                                                 deviceStatusRequest.SigPlusExtLiteProcessRunning("Evrinex SigPlusExtLite failed to start, another instance already running.");
                                                                 break;
                                                             }
-                                                            counter++;
                                                         }
                                                     }
                                                 }
@@ -2483,7 +2481,7 @@ namespace Evrinex.SigPlusExtLite
         {
             logger.Debug("In ValidateInputValue() method");
 
-            bool relevant = false;
+            bool isValid = false;
             try
             {
                 if (isMinValueNotZero)
@@ -2491,7 +2489,7 @@ namespace Evrinex.SigPlusExtLite
                     //validates for values greater than zero
                     if (inputValue > 0 && inputValue <= 32767)
                     {
-                        relevant = true;
+                        isValid = true;
                     }
                 }
                 else
@@ -2499,7 +2497,7 @@ namespace Evrinex.SigPlusExtLite
                     //allows value even if it is zero
                     if (inputValue >= 0 && inputValue <= 32767)
                     {
-                        relevant = true;
+                        isValid = true;
                     }
                 }
             }
@@ -2508,7 +2506,7 @@ namespace Evrinex.SigPlusExtLite
                 logger.Debug("Exception: " + e.Message);
             }
 
-            return relevant;
+            return isValid;
         }
 
         private static void PrepareForSigning(GemViewTabletDisplay gemViewTabletDisplay, string input, Mutex mutex)
@@ -2540,8 +2538,8 @@ namespace Evrinex.SigPlusExtLite
             if (capture.UseTabletDisplay)
             {
                 #region custom window
-                Process[] myOtherProcess = Process.GetProcessesByName("Evrinex.SigPlusExtLite");
-                sign.CloseIdleScreenIfAlreadyRunning(myOtherProcess);
+                Process[] processes = Process.GetProcessesByName("Evrinex.SigPlusExtLite");
+                sign.CloseIdleScreenIfAlreadyRunning(processes);
 
                 Screen[] screens = Screen.AllScreens;
                 int gemViewMonitorNumber = gemViewTabletDisplay.GemViewMonitorNumber;

@@ -45,7 +45,7 @@ namespace Evrinex.SigPlusExtLite
         /// Index into lstImages of the image on screen.
         /// </summary>
         private int selected = 0;
-        private const int INES = 0;
+        private const int FIRST_CONFIGURATION = 0;
         private List<string> externalLinkURLS;
         private string imageFolderPath;
         private string inch = string.Empty;
@@ -828,12 +828,12 @@ namespace Evrinex.SigPlusExtLite
                 if (configData != null)
                 {
                     List<Configuration> configurationData = configData.ToList();
-                    // INES is 0, so only the first configuration entry is used. The first image
-                    // entry decides whether external links are enabled.
-                    List<Images> imageData = configurationData[INES].Images.ToList();
-                    List<DevicType> deviceTypeData = configurationData[INES].DeviceType.ToList();
+                    // Only the first configuration entry is used. The first image entry decides
+                    // whether external links are enabled.
+                    List<Images> imageData = configurationData[FIRST_CONFIGURATION].Images.ToList();
+                    List<DevicType> deviceTypeData = configurationData[FIRST_CONFIGURATION].DeviceType.ToList();
 
-                    if (configurationData[INES].IdleDisplay)
+                    if (configurationData[FIRST_CONFIGURATION].IdleDisplay)
                     {
                         if (imageData[0].ExternalLinksEnabled)
                         {
@@ -1179,7 +1179,7 @@ namespace Evrinex.SigPlusExtLite
 
             try
             {
-                int monitorCount = 0;
+                int monitorNumber = 0;
 
                 // Without a connected tablet, the form keeps the designer defaults, maximized on
                 // its start screen, and portraitmode stays false.
@@ -1189,15 +1189,15 @@ namespace Evrinex.SigPlusExtLite
 
                     Screen[] screen = Screen.AllScreens;
 
-                    monitorCount = gemViewTabletDisplay.GemViewMonitorNumber;
+                    monitorNumber = gemViewTabletDisplay.GemViewMonitorNumber;
 
                     //Sets the active display as Gemview display.
-                    if (monitorCount >= 0 && screen.Length > 1)//checks the screen monitor count greater than 0
+                    if (monitorNumber >= 0 && screen.Length > 1)//checks the screen monitor count greater than 0
                     {
                         tabletDisplayName = gemViewTabletDisplay.GemViewDisplayName;
 
-                        this.Left = screen[monitorCount].WorkingArea.Left;
-                        this.Top = screen[monitorCount].WorkingArea.Top;
+                        this.Left = screen[monitorNumber].WorkingArea.Left;
+                        this.Top = screen[monitorNumber].WorkingArea.Top;
                         // The window is set to Normal and the position to Manual before
                         // maximizing, so the Left and Top above decide which monitor it maximizes
                         // on.
@@ -1205,11 +1205,11 @@ namespace Evrinex.SigPlusExtLite
                         StartPosition = FormStartPosition.Manual;
                         WindowState = FormWindowState.Maximized;
                         // Without a window manager (Xvfb) Maximized keeps the designer size: give the bounds too.
-                        Bounds = screen[monitorCount].WorkingArea;
+                        Bounds = screen[monitorNumber].WorkingArea;
                         FormBorderStyle = FormBorderStyle.None;
 
                         //Used to set the display type based on screen direction i.e portrait or landscape
-                        if (Screen.AllScreens[monitorCount].WorkingArea.Height > Screen.AllScreens[monitorCount].WorkingArea.Width)
+                        if (Screen.AllScreens[monitorNumber].WorkingArea.Height > Screen.AllScreens[monitorNumber].WorkingArea.Width)
                         {
                             portraitmode = true;
                         }

@@ -72,7 +72,7 @@ namespace Evrinex.SigPlusExtLite.JSON {
         private const string MSG_EVRINEX_SIGPLUS_EXTLITE_SDK_TITLE = "Evrinex SigPlusExtLite SDK";
         private const string MSG_EVRINEX_SIGPLUS_EXTLITE_INSTANCE_ALREADY_RUNNING = "Evrinex SigPlusExtLite failed to start, another instance already running.";
 
-        public void CloseIdleScreenIfAlreadyRunning(Process[] process)
+        public void CloseIdleScreenIfAlreadyRunning(Process[] processes)
         {
             Process thisProc = Process.GetCurrentProcess();
             Process[] processArr = Process.GetProcessesByName("Evrinex.SigPlusExtLite");
@@ -82,20 +82,15 @@ namespace Evrinex.SigPlusExtLite.JSON {
             // nothing is closed.
             if (Array.FindAll(processArr, (proc => proc.SessionId == thisProc.SessionId)).Count() == 1)
             {
-                int iCPTCounter = 0;
-
-                foreach (Process i in process)
+                foreach (Process p in processes)
                 {
-                    // The array is indexed by a counter kept in step with the foreach, so
-                    // process[iCPTCounter] and i are the same element.
-                    if (process[iCPTCounter].MainWindowTitle == MSG_EVRINEX_SIGPLUS_EXTLITE_IDLE_SCREEN_TITLE)
+                    if (p.MainWindowTitle == MSG_EVRINEX_SIGPLUS_EXTLITE_IDLE_SCREEN_TITLE)
                     {
                         // CloseMainWindow only asks the window to close; it returns without
                         // waiting for the idle screen to go away.
-                        i.CloseMainWindow();
+                        p.CloseMainWindow();
                         logger.Debug("Sign :: CloseIdleScreenIfAlreadyRunning() :: Idle screen Display closed: on Gemview device.");
                     }
-                    iCPTCounter++;
                 }
             }
         }
@@ -105,23 +100,22 @@ namespace Evrinex.SigPlusExtLite.JSON {
         /// sending two error responses; otherwise returns true, including when the session check
         /// fails.
         /// </summary>
-        public bool CloseIdleScreenShowMessageIfSigPlusExtLiteRunning(Process[] process)
+        public bool CloseIdleScreenShowMessageIfSigPlusExtLiteRunning(Process[] processes)
         {
             Process thisProc = Process.GetCurrentProcess();
             Process[] processArr = Process.GetProcessesByName("Evrinex.SigPlusExtLite");
             logger.Debug("Sign :: CloseIdleScreenShowMessageIfSigPlusExtLiteRunning() :: Number of processes running for SigPlusExtLite " + processArr.Count());
             if (Array.FindAll(processArr, (proc => proc.SessionId == thisProc.SessionId)).Count() == 1)
             {
-                int counter = 0;
-                foreach (Process i in process)
+                foreach (Process p in processes)
                 {
                     // Idle screens met before an SDK window are closed; the loop stops at the
                     // first SDK window, so later idle screens stay open.
-                    if (process[counter].MainWindowTitle == MSG_EVRINEX_SIGPLUS_EXTLITE_IDLE_SCREEN_TITLE)
+                    if (p.MainWindowTitle == MSG_EVRINEX_SIGPLUS_EXTLITE_IDLE_SCREEN_TITLE)
                     {
-                        i.CloseMainWindow();                        
+                        p.CloseMainWindow();                        
                     }
-                    else if (process[counter].MainWindowTitle == MSG_EVRINEX_SIGPLUS_EXTLITE_SDK_TITLE)
+                    else if (p.MainWindowTitle == MSG_EVRINEX_SIGPLUS_EXTLITE_SDK_TITLE)
                     {
                         // Two separate responses are written, each with isSigned false and empty
                         // image, raw and pad data.
@@ -130,8 +124,6 @@ namespace Evrinex.SigPlusExtLite.JSON {
                         logger.Debug("Sign :: CloseIdleScreenShowMessageIfSigPlusExtLiteRunning() :: SigPlusExtLite another instance already running when click for signature window in chrome and firefox browsers on Gemview device.");
                         return false;
                     }
-
-                    counter++;
                 }
             }
             return true;

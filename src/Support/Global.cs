@@ -145,8 +145,7 @@ namespace Evrinex.SigPlusExtLite.Support
             try
             {
                 axSigPlus.BitMapBufferWrite();
-                Int32 BitmapBufferSize = axSigPlus.BitMapBufferSize();
-                Byte[] bData = new byte[BitmapBufferSize];
+                axSigPlus.BitMapBufferSize();
                 byte[] bmpdata = (byte[])axSigPlus.GetBitmapBufferBytes();
                 // The buffer is closed before decoding; bmpdata is a managed copy returned by the
                 // control.
@@ -175,10 +174,10 @@ namespace Evrinex.SigPlusExtLite.Support
             {
                 // Opens the local machine's registry hive in the process's own view, so a 32-bit
                 // process sees the WOW64 CLSID registration.
-                Microsoft.Win32.RegistryKey hklmWow64 = Microsoft.Win32.Registry.LocalMachine;
-                if (hklmWow64 != null)
+                Microsoft.Win32.RegistryKey localMachine = Microsoft.Win32.Registry.LocalMachine;
+                if (localMachine != null)
                 {
-                    using (Microsoft.Win32.RegistryKey key = hklmWow64.OpenSubKey(@"SOFTWARE\Classes\CLSID\{69A40DA3-4D42-11D0-86B0-0000C025864A}\InprocServer32", false))
+                    using (Microsoft.Win32.RegistryKey key = localMachine.OpenSubKey(@"SOFTWARE\Classes\CLSID\{69A40DA3-4D42-11D0-86B0-0000C025864A}\InprocServer32", false))
                     if (key != null)
                     {
                         // The unnamed default value holds the DLL path of the registered COM

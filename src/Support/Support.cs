@@ -28,7 +28,7 @@ namespace Evrinex.SigPlusExtLite.Support
 
         public static bool IsEvrinexDriversInstalled()
         {
-            bool flag = false;
+            bool isInstalled = false;
             // Reads the local machine's registry; a missing key leaves the result false.
             RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(sigPlus32RegistryKeyPath, false);
             if (registryKey != null)
@@ -36,11 +36,11 @@ namespace Evrinex.SigPlusExtLite.Support
                 // The key's default value holds the driver DLL path; the key alone is not enough,
                 // the file must exist on disk.
                 if (System.IO.File.Exists((string)registryKey.GetValue(null)))
-                    flag = true;
+                    isInstalled = true;
                 else
-                    flag = false;
+                    isInstalled = false;
             }
-            return flag;
+            return isInstalled;
         }
         public static string JsonSerializer<T>(T t)
         {
