@@ -13,6 +13,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using Evrinex.SigPlusExtLite.Common;
 using Evrinex.SigPlusExtLite.JSON;
 using Evrinex.SigPlusExtLite.Support;
 
@@ -422,7 +423,7 @@ namespace Evrinex.SigPlusExtLite
                                             sigCaptureEvent.axSigPlusObj.AutoKeyFinish();
                                             sigCaptureEvent.axSigPlusObj.SigCompressionMode = sign.sigCompressionMode;
                                             sigCaptureEvent.axSigPlusObj.EncryptionMode = sign.encryptionMode;
-                                            response.status = 1;
+                                            response.status = Constants.SUCCESS;
                                         }
                                         catch (Exception e)
                                         {
@@ -452,7 +453,7 @@ namespace Evrinex.SigPlusExtLite
                                         try
                                         {
                                             getEncryptionResponse.result = Convert.ToInt32(sigCaptureEvent.axSigPlusObj.EncryptionMode);
-                                            getEncryptionResponse.status = 1;
+                                            getEncryptionResponse.status = Constants.SUCCESS;
                                         }
                                         catch (Exception e)
                                         {
@@ -635,7 +636,7 @@ namespace Evrinex.SigPlusExtLite
                                                     sigCaptureEvent.axSigPlusObj.LCDCaptureMode = 1;
                                                     sigCaptureEvent.axSigPlusObj.ClearTablet();
                                                     sigCaptureEvent.axSigPlusObj.TabletState = 0;
-                                                    stopSignResponse.status = 1;
+                                                    stopSignResponse.status = Constants.SUCCESS;
                                                 }
                                                 else
                                                 {
@@ -1081,7 +1082,7 @@ namespace Evrinex.SigPlusExtLite
                                         try
                                         {
                                             tabletTypeResponse.tabletType = sigCaptureEvent.axSigPlusObj.TabletType;
-                                            tabletTypeResponse.status = 1;
+                                            tabletTypeResponse.status = Constants.SUCCESS;
                                         }
                                         catch (Exception e)
                                         {
@@ -1111,7 +1112,7 @@ namespace Evrinex.SigPlusExtLite
                                         try
                                         {
                                             tabletComPortResponse.port = sigCaptureEvent.axSigPlusObj.TabletComPort;
-                                            tabletComPortResponse.status = 1;
+                                            tabletComPortResponse.status = Constants.SUCCESS;
                                         }
                                         catch (Exception e)
                                         {
@@ -1130,7 +1131,7 @@ namespace Evrinex.SigPlusExtLite
                                         try
                                         {
                                             lcdSize.lcdSize = sigCaptureEvent.axSigPlusObj.GetLCDSize();
-                                            lcdSize.status = 1;
+                                            lcdSize.status = Constants.SUCCESS;
                                         }
                                         catch (Exception e)
                                         {
@@ -1155,7 +1156,7 @@ namespace Evrinex.SigPlusExtLite
                                             else
                                             {
                                                 model.tabletModelNumber = sigCaptureEvent.axSigPlusObj.TabletModelNumber();
-                                                model.status = 1;
+                                                model.status = Constants.SUCCESS;
                                             }
                                         }
                                         catch (Exception e)
@@ -1182,7 +1183,7 @@ namespace Evrinex.SigPlusExtLite
                                             else
                                             {
                                                 serialNumber.tabletSerialNumber = sigCaptureEvent.axSigPlusObj.TabletSerialNumber();
-                                                serialNumber.status = 1;
+                                                serialNumber.status = Constants.SUCCESS;
                                             }
                                         }
                                         catch (Exception e)
@@ -1220,7 +1221,7 @@ namespace Evrinex.SigPlusExtLite
                                         try
                                         {
                                             logicalXSizeResponse.tabletLogicalXSize = Convert.ToInt32(sigCaptureEvent.axSigPlusObj.TabletLogicalXSize);
-                                            logicalXSizeResponse.status = 1;
+                                            logicalXSizeResponse.status = Constants.SUCCESS;
                                         }
                                         catch (Exception e)
                                         {
@@ -1257,7 +1258,7 @@ namespace Evrinex.SigPlusExtLite
                                         try
                                         {
                                             logicalYSizeResponse.tabletLogicalYSize = Convert.ToInt32(sigCaptureEvent.axSigPlusObj.TabletLogicalYSize);
-                                            logicalYSizeResponse.status = 1;
+                                            logicalYSizeResponse.status = Constants.SUCCESS;
                                         }
                                         catch (Exception e)
                                         {
@@ -1294,7 +1295,7 @@ namespace Evrinex.SigPlusExtLite
                                         try
                                         {
                                             tabletXStartResponse.tabletXStart = Convert.ToInt32(sigCaptureEvent.axSigPlusObj.TabletXStart);
-                                            tabletXStartResponse.status = 1;
+                                            tabletXStartResponse.status = Constants.SUCCESS;
                                         }
                                         catch (Exception e)
                                         {
@@ -1331,7 +1332,7 @@ namespace Evrinex.SigPlusExtLite
                                         try
                                         {
                                             tabletXStopResponse.tabletXStop = Convert.ToInt32(sigCaptureEvent.axSigPlusObj.TabletXStop);
-                                            tabletXStopResponse.status = 1;
+                                            tabletXStopResponse.status = Constants.SUCCESS;
                                         }
                                         catch (Exception e)
                                         {
@@ -1368,7 +1369,7 @@ namespace Evrinex.SigPlusExtLite
                                         try
                                         {
                                             tabletYStartResponse.tabletYStart = Convert.ToInt32(sigCaptureEvent.axSigPlusObj.TabletYStart);
-                                            tabletYStartResponse.status = 1;
+                                            tabletYStartResponse.status = Constants.SUCCESS;
                                         }
                                         catch (Exception e)
                                         {
@@ -1405,7 +1406,7 @@ namespace Evrinex.SigPlusExtLite
                                         try
                                         {
                                             tabletYStopResponse.tabletYStop = Convert.ToInt32(sigCaptureEvent.axSigPlusObj.TabletYStop);
-                                            tabletYStopResponse.status = 1;
+                                            tabletYStopResponse.status = Constants.SUCCESS;
                                         }
                                         catch (Exception e)
                                         {
@@ -1435,7 +1436,7 @@ namespace Evrinex.SigPlusExtLite
                                         try
                                         {
                                             lcdJustify.justifyMode = Convert.ToInt32(sigCaptureEvent.axSigPlusObj.JustifyMode);
-                                            lcdJustify.status = 1;
+                                            lcdJustify.status = Constants.SUCCESS;
                                         }
                                         catch (Exception e)
                                         {
@@ -1474,7 +1475,7 @@ namespace Evrinex.SigPlusExtLite
                                         try
                                         {
                                             lcdJustifyX.justifyX = Convert.ToInt32(sigCaptureEvent.axSigPlusObj.JustifyX);
-                                            lcdJustifyX.status = 1;
+                                            lcdJustifyX.status = Constants.SUCCESS;
                                         }
                                         catch (Exception e)
                                         {
@@ -1511,7 +1512,7 @@ namespace Evrinex.SigPlusExtLite
                                         try
                                         {
                                             lcdJustifyY.justifyY = Convert.ToInt32(sigCaptureEvent.axSigPlusObj.JustifyY);
-                                            lcdJustifyY.status = 1;
+                                            lcdJustifyY.status = Constants.SUCCESS;
                                         }
                                         catch (Exception e)
                                         {
@@ -1562,7 +1563,7 @@ namespace Evrinex.SigPlusExtLite
                                             {
                                                 LCDSignatureWindow sigWindow = JsonConvert.DeserializeObject<LCDSignatureWindow>(text);
                                                 sigCaptureEvent.axSigPlusObj.LCDSetWindow(sigWindow.xPos, sigWindow.yPos, sigWindow.width, sigWindow.height);
-                                                lcdSigWindow.status = 1;
+                                                lcdSigWindow.status = Constants.SUCCESS;
                                             }
                                             catch (Exception e)
                                             {
@@ -1604,7 +1605,7 @@ namespace Evrinex.SigPlusExtLite
                                         {
                                             lcdWidth = JsonConvert.DeserializeObject<LCDTablet>(text);
                                             lcdWidth.width = sigCaptureEvent.axSigPlusObj.ImageXSize;
-                                            lcdWidth.status = 1;
+                                            lcdWidth.status = Constants.SUCCESS;
                                             lcdWidth.responseType = 43;
                                         }
                                         catch (Exception e)
@@ -1642,7 +1643,7 @@ namespace Evrinex.SigPlusExtLite
                                         {
                                             lcdHeightResponse = JsonConvert.DeserializeObject<LCDTablet>(text);
                                             lcdHeightResponse.height = sigCaptureEvent.axSigPlusObj.ImageYSize;
-                                            lcdHeightResponse.status = 1;
+                                            lcdHeightResponse.status = Constants.SUCCESS;
                                             lcdHeightResponse.responseType = 44;
                                         }
                                         catch (Exception e)
@@ -1689,7 +1690,7 @@ namespace Evrinex.SigPlusExtLite
 
                                                     //Write image to the tablet lcd device
                                                     sigCaptureEvent.axSigPlusObj.LCDWriteFile(writeImage.destination, writeImage.mode, writeImage.xPos, writeImage.yPos, writeImage.width, writeImage.height, writeImage.format, fullPath);
-                                                    lcdWriteImage.status = 1;
+                                                    lcdWriteImage.status = Constants.SUCCESS;
                                                 }
                                             }
                                             catch (Exception e)
@@ -1721,7 +1722,7 @@ namespace Evrinex.SigPlusExtLite
                                                     bytes[i] = (byte)requestChars[i];
                                                 LCDWriteString writeString = JsonConvert.DeserializeObject<LCDWriteString>(Encoding.UTF8.GetString(bytes));
                                                 sigCaptureEvent.axSigPlusObj.LCDWriteString(writeString.destination, writeString.mode, writeString.xPos, writeString.yPos, 0, 0, 0, writeString.text);
-                                                lcdWriteImageResponse.status = 1;
+                                                lcdWriteImageResponse.status = Constants.SUCCESS;
                                             }
                                             catch (Exception e)
                                             {
@@ -1812,7 +1813,7 @@ namespace Evrinex.SigPlusExtLite
                                                 lcdCaptureMode.result = "Persistent ink capture ";
                                             }
 
-                                            lcdCaptureMode.status = 1;
+                                            lcdCaptureMode.status = Constants.SUCCESS;
                                             lcdCaptureMode.responseType = 45;
                                         }
                                         catch (Exception e)
@@ -1851,7 +1852,7 @@ namespace Evrinex.SigPlusExtLite
                                         {
                                             LCDSignatureWindow sigWindow = JsonConvert.DeserializeObject<LCDSignatureWindow>(text);
                                             sigCaptureEvent.axSigPlusObj.SetSigWindow(sigWindow.coord, sigWindow.xPos, sigWindow.yPos, sigWindow.width, sigWindow.height);
-                                            sigWindowResponse.status = 1;
+                                            sigWindowResponse.status = Constants.SUCCESS;
                                         }
                                         catch (Exception e)
                                         {
@@ -1871,7 +1872,7 @@ namespace Evrinex.SigPlusExtLite
                                         {
                                             KeyPadAddHotSpot keyPadAddHotSpot = JsonConvert.DeserializeObject<KeyPadAddHotSpot>(text, jsonSettings);
                                             sigCaptureEvent.axSigPlusObj.KeyPadAddHotSpot(keyPadAddHotSpot.keyCode, keyPadAddHotSpot.coord, keyPadAddHotSpot.xPos, keyPadAddHotSpot.yPos, keyPadAddHotSpot.width, keyPadAddHotSpot.height);
-                                            keyHotSpotResponse.status = 1;
+                                            keyHotSpotResponse.status = Constants.SUCCESS;
                                         }
                                         catch (Exception e)
                                         {
@@ -1994,7 +1995,7 @@ namespace Evrinex.SigPlusExtLite
                                             sigCaptureEvent.axSigPlusObj.AutoKeyFinish();
                                             sigCaptureEvent.axSigPlusObj.SigCompressionMode = sign.sigCompressionMode;
                                             sigCaptureEvent.axSigPlusObj.EncryptionMode = sign.encryptionMode;
-                                            response.status = 1;
+                                            response.status = Constants.SUCCESS;
                                         }
                                         catch (Exception e)
                                         {
@@ -2024,7 +2025,7 @@ namespace Evrinex.SigPlusExtLite
                                         try
                                         {
                                             getEncryptionResponse.result = Convert.ToInt32(sigCaptureEvent.axSigPlusObj.EncryptionMode);
-                                            getEncryptionResponse.status = 1;
+                                            getEncryptionResponse.status = Constants.SUCCESS;
                                         }
                                         catch (Exception e)
                                         {
@@ -2159,7 +2160,7 @@ namespace Evrinex.SigPlusExtLite
                                                     sigCaptureEvent.axSigPlusObj.LCDCaptureMode = 1;
                                                     sigCaptureEvent.axSigPlusObj.ClearTablet();
                                                     sigCaptureEvent.axSigPlusObj.TabletState = 0;
-                                                    stopSignResponse.status = 1;
+                                                    stopSignResponse.status = Constants.SUCCESS;
                                                 }
                                                 else
                                                 {

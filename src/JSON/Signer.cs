@@ -4,6 +4,7 @@ using AxSIGPLUSLib;
 namespace Evrinex.SigPlusExtLite.JSON
 {
     using System.Drawing.Imaging;
+    using Evrinex.SigPlusExtLite.Common;
     using Evrinex.SigPlusExtLite.Support;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
@@ -59,7 +60,7 @@ namespace Evrinex.SigPlusExtLite.JSON
             {
                 capture.SetSignatureInfo(this.firstName, this.lastName, this.email, this.location);
 
-                signerResponse.status = 1; 
+                signerResponse.status = Constants.SUCCESS; 
             }
             catch(Exception ex)
             {
@@ -88,7 +89,7 @@ namespace Evrinex.SigPlusExtLite.JSON
                 }
                 capture.SetImageDetails(format, width, height, transparency, scaling, maxUpScalePercent);
 
-                signerResponse.status = 1; 
+                signerResponse.status = Constants.SUCCESS; 
             }
             catch(Exception ex)
             {
@@ -111,7 +112,7 @@ namespace Evrinex.SigPlusExtLite.JSON
                 capture.CustomTextLine2 = this.customTextLine2;
                 capture.DisplayCustomText = this.displayCustomText;
                 
-                signerResponse.status = 1; 
+                signerResponse.status = Constants.SUCCESS; 
             }
             catch(Exception ex)
             {
@@ -139,7 +140,7 @@ namespace Evrinex.SigPlusExtLite.JSON
                 else
                 {
                     capture.MinSigPoints = this.points;
-                    signerResponse.status = 1; 
+                    signerResponse.status = Constants.SUCCESS; 
                 }
             }
             catch(Exception ex)
@@ -161,7 +162,7 @@ namespace Evrinex.SigPlusExtLite.JSON
                 // Capture takes the format as a string, so the number is passed in its decimal
                 // text form.
                 capture.RawDataFormat = this.rawDataFormat.ToString();
-                signerResponse.status = 1; 
+                signerResponse.status = Constants.SUCCESS; 
             }
             catch(Exception ex)
             {
