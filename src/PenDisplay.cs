@@ -110,7 +110,7 @@ namespace Evrinex.SigPlusExtLite
                 // and use it for the drawing of the signature
                 if (!string.IsNullOrEmpty(_GemView.DisplayName))
                 {
-                    Screen[] screens = global::System.Windows.Forms.Screen.AllScreens;
+                    Screen[] screens = Screen.AllScreens;
 
                     for(int i = 0 ; i < screens.Length ; i++)
                     {
@@ -269,7 +269,7 @@ namespace Evrinex.SigPlusExtLite
         internal static String GetWindowsFolderPath()
         {
             // 1024 characters is more than MAX_PATH, which SHGetFolderPathW requires as a minimum.
-            System.Text.StringBuilder builder = new global::System.Text.StringBuilder(1024);
+            System.Text.StringBuilder builder = new System.Text.StringBuilder(1024);
             String sRetVal;
 
             // Zero means S_OK; any other result returns null.
